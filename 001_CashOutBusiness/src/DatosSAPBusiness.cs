@@ -365,7 +365,7 @@ namespace CashOut.Business
         {
             try
             {
-                return new DatosSAPDataMapper().GetCustomByDatesAndClient(FechaIni, FechaFin, IdCliente);
+                return new DatosSAPDataMapper().GetCustomByDatesAndClient(FechaIni, FechaFin, IdCliente, IdCliente.HasValue);
             }
             catch (Exception ex)
             {
@@ -508,7 +508,7 @@ namespace CashOut.Business
             {
                 List<EstadosModel> estados = new EstadosDataMapper().GetAll();
                 DatosSAPDataMapper dataMapper = new DatosSAPDataMapper();
-                List<DatosSAPModel> datosSAP = dataMapper.GetByTipoEstado(true, true);
+                List<DatosSAPModel> datosSAP = dataMapper.GetByTipoEstado(true, false);
                 datosSAP = datosSAP.OrderByDescending(c => c.IdOrdenDispersion).ToList();
 
                 return this.GenerarArchivoDatosSAP(datosSAP);

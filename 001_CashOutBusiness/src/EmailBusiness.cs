@@ -69,9 +69,8 @@ namespace CashOut.Business
             {
             using (var smtpSChe = new MailKit.Net.Smtp.SmtpClient())
                 {
-                // The third argument forces SSL on connect no matter what EnableSsl says in
-                // config, so the configured port must accept an SSL connection from the start.
-                smtpSChe.Connect(this.strHost, this.port, true);
+                // The third argument is EnableSsl from config: SSL from the start only when it is set.
+                smtpSChe.Connect(this.strHost, this.port, this.ssl);
                 smtpSChe.Authenticate(this.strUserName, this.strFromPass);
                 smtpSChe.Send(MimeMessage);
                 smtpSChe.Disconnect(true);

@@ -434,7 +434,7 @@ namespace CashOut
 
             if (!UserLogResp.IdCliente.HasValue)
             {
-                throw new WebFaultException<Behaviours.ExceptionInfo>(new Behaviours.ExceptionInfo("002", "Usuario no valido para la creación de dispersiones. por favor verifique su usuario y contraseña."),
+                throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("002", "Usuario no valido para la creación de dispersiones. por favor verifique su usuario y contraseña."),
                                     HttpStatusCode.BadRequest);
             }
             ordenDispersion.IdCliente = UserLogResp.IdCliente;
@@ -453,7 +453,7 @@ namespace CashOut
 
             if (!UserLogResp.IdCliente.HasValue)
             {
-                throw new WebFaultException<Behaviours.ExceptionInfo>(new Behaviours.ExceptionInfo("002", "Usuario no valido para la creación de dispersiones. por favor verifique su usuario y contraseña."),
+                throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("002", "Usuario no valido para la creación de dispersiones. por favor verifique su usuario y contraseña."),
                                     HttpStatusCode.BadRequest);
             }
             ordenDispersion.IdCliente = UserLogResp.IdCliente;

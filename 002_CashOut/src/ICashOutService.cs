@@ -270,7 +270,7 @@ namespace CashOut
 
         [OperationContract]
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, UriTemplate = "GetNotificacionesById?Id={Id}")]
-        NotificacionesModel GetNotificacionesById(int Id);
+        NotificacionesModel GetNotificacionesById(long Id);
 
         [OperationContract]
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, UriTemplate = "GetNotificacionesByClientes?ClientId={ClientId}")]

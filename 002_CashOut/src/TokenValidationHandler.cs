@@ -11,6 +11,7 @@ using System.ServiceModel.Web;
 using System.Text;
 using System.Threading;
 using System.Web;
+using ExceptionInfo = CashOut.Business.ExceptionInfo;
 
 namespace CashOut
 {

@@ -65,7 +65,7 @@ namespace CashOut.Model
     {
         
 
-        public bool acopi { get; set; }
+        public bool tormeria { get; set; }
         public List<TransaccionesCO> transacciones { get; set; }
         
     }
