@@ -543,7 +543,7 @@ namespace CashOut.Business
             {
                 DateTime Jan1st1970 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 TimeSpan javaSpan = DateTime.Now.ToUniversalTime() - Jan1st1970;
-                string ruta = "C:\\temp\\" + ((long)javaSpan.TotalMilliseconds) + ".xlsx";
+                string ruta = Path.Combine(Path.GetTempPath(), ((long)javaSpan.TotalMilliseconds) + ".xlsx");
 
                 OfficeOpenXml.ExcelPackage.License.SetNonCommercialPersonal("Carlos Medina.");
 
