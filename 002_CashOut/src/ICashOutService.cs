@@ -220,10 +220,12 @@ namespace CashOut
 
         #region Dispersion
         [OperationContract]
+        [AllowAnonymous]
         [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         int CrearDispersionDesdeTransaccionTormeria(int idTransaccionTormeria);
 
         [OperationContract]
+        [AllowAnonymous]
         [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         int CrearDispersionDesdeDalvoVel(int idTransaccion);
         #endregion

@@ -8,7 +8,8 @@
 -- so the view carries the 25 columns it maps, under the same mixed-case names, with the types it
 -- casts to (string -> text, int -> integer, DateTime -> timestamp, bool -> boolean). ID,
 -- TipoPersona, FechaRegistro and EstadoEntrega are cast without a DBNull check, so they are
--- NOT NULL. No rows: tests insert their own into "ResumenPersonas".
+-- NOT NULL. Two registered merchants are seeded, so the dispersion from a gateway transaction finds
+-- their bank data by Documento.
 
 SET client_min_messages = warning;
 
@@ -48,3 +49,10 @@ SELECT r."ID", r."TipoPersona", r."FechaRegistro", r."Estado", r."TipoServicio",
        r."MotivoRechazo", r."RepLegal", r."FechaRespuesta", r."EstadoEntrega", r."Banco",
        r."CodBanco", r."NumeroCuenta", r."TipoCuenta"
 FROM "ResumenPersonas" r;
+
+INSERT INTO "ResumenPersonas" ("TipoPersona", "Estado", "TipoServicio", "NombreComercio", "Documento", "Email",
+    "Ciudad", "Origen", "EstadoEntrega", "Banco", "CodBanco", "NumeroCuenta", "TipoCuenta")
+VALUES ('Juridica', 'Aprobado', 'Dispersion', 'Comercial Andina SAS', '800100200', 'pagos@andina.example', 'Bogota',
+        'CashOut', true, 'Banco Uno', '1007', '40012345678', 'Ahorros'),
+       ('Natural', 'Aprobado', 'Dispersion', 'Lucia Gomez Rey', '52300400', 'lucia@correo.example', 'Medellin',
+        'CashOut', true, 'Banco Dos', '1051', '70098765432', 'Corriente');

@@ -53,7 +53,7 @@ namespace CashOut.Tests
             return Correcto(Llamar(HttpMethod.Post, operacion, cuerpo, token ?? Admin()));
         }
 
-        private static JToken Correcto(Tuple<HttpStatusCode, JToken> r)
+        public static JToken Correcto(Tuple<HttpStatusCode, JToken> r)
         {
             Assert.True(r.Item1 == HttpStatusCode.OK, r.Item1 + " " + r.Item2);
             return r.Item2;
