@@ -53,11 +53,94 @@ namespace CashOutHost
                     }
                 }
                 endpoint.Behaviors.Add(new ComportamientoIIS());
+                CustomBinding enlace = new CustomBinding(endpoint.Binding);
+                MessageEncodingBindingElement codificacion = enlace.Elements.Find<MessageEncodingBindingElement>();
+                enlace.Elements[enlace.Elements.IndexOf(codificacion)] = new CodificacionConCuerpoVacio(codificacion);
+                endpoint.Binding = enlace;
             }
             host.Open();
             Console.WriteLine("CashOutService listening on " + direccion);
             new ManualResetEvent(false).WaitOne();
             return 0;
+        }
+    }
+
+    /// <summary>
+    /// IIS takes a PUT or POST without a body (SetReadAllByClient); Mono's web encoder throws on it
+    /// on the listener's thread, which ends the process. This encoding reads an empty body as an
+    /// empty message and leaves the rest to the web encoder.
+    /// </summary>
+    class CodificacionConCuerpoVacio : MessageEncodingBindingElement
+    {
+        private readonly MessageEncodingBindingElement web;
+
+        public CodificacionConCuerpoVacio(MessageEncodingBindingElement web)
+        {
+            this.web = web;
+        }
+
+        public override MessageVersion MessageVersion { get => web.MessageVersion; set => web.MessageVersion = value; }
+
+        public override BindingElement Clone() => new CodificacionConCuerpoVacio((MessageEncodingBindingElement)web.Clone());
+
+        public override MessageEncoderFactory CreateMessageEncoderFactory() => new Fabrica(web.CreateMessageEncoderFactory());
+
+        public override T GetProperty<T>(BindingContext context) => web.GetProperty<T>(context);
+
+        public override IChannelListener<TChannel> BuildChannelListener<TChannel>(BindingContext context)
+        {
+            context.BindingParameters.Add(this);
+            return context.BuildInnerChannelListener<TChannel>();
+        }
+
+        public override bool CanBuildChannelListener<TChannel>(BindingContext context) => context.CanBuildInnerChannelListener<TChannel>();
+
+        class Fabrica : MessageEncoderFactory
+        {
+            private readonly MessageEncoderFactory web;
+
+            public Fabrica(MessageEncoderFactory web)
+            {
+                this.web = web;
+            }
+
+            public override MessageEncoder Encoder => new Codificador(web.Encoder);
+
+            public override MessageVersion MessageVersion => web.MessageVersion;
+        }
+
+        class Codificador : MessageEncoder
+        {
+            private readonly MessageEncoder web;
+
+            public Codificador(MessageEncoder web)
+            {
+                this.web = web;
+            }
+
+            public override string ContentType => web.ContentType;
+
+            public override string MediaType => web.MediaType;
+
+            public override MessageVersion MessageVersion => web.MessageVersion;
+
+            public override bool IsContentTypeSupported(string contentType) => contentType == null || web.IsContentTypeSupported(contentType);
+
+            public override Message ReadMessage(ArraySegment<byte> buffer, BufferManager bufferManager, string contentType) =>
+                buffer.Count == 0 ? Message.CreateMessage(MessageVersion, (string)null) : web.ReadMessage(buffer, bufferManager, contentType);
+
+            public override Message ReadMessage(Stream stream, int maxSizeOfHeaders, string contentType)
+            {
+                MemoryStream cuerpo = new MemoryStream();
+                stream.CopyTo(cuerpo);
+                cuerpo.Position = 0;
+                return cuerpo.Length == 0 ? Message.CreateMessage(MessageVersion, (string)null) : web.ReadMessage(cuerpo, maxSizeOfHeaders, contentType);
+            }
+
+            public override void WriteMessage(Message message, Stream stream) => web.WriteMessage(message, stream);
+
+            public override ArraySegment<byte> WriteMessage(Message message, int maxMessageSize, BufferManager bufferManager, int messageOffset) =>
+                web.WriteMessage(message, maxMessageSize, bufferManager, messageOffset);
         }
     }
 

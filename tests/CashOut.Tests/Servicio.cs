@@ -34,7 +34,7 @@ namespace CashOut.Tests
             HttpRequestMessage pedido = new HttpRequestMessage(metodo, Url + ruta);
             if (token != null) pedido.Headers.TryAddWithoutValidation("Authorization", "Bearer " + token);
             if (autorizacion != null) pedido.Headers.TryAddWithoutValidation("Authorization", autorizacion);
-            if (cuerpo != null || metodo == HttpMethod.Post)
+            if (cuerpo != null || metodo != HttpMethod.Get)
             {
                 pedido.Content = new StringContent(cuerpo == null ? "" : JsonConvert.SerializeObject(cuerpo, json), Encoding.UTF8, "application/json");
             }
