@@ -25,6 +25,11 @@ namespace CashOut.Tests
             Assert.False((bool)cambiado["Estado"]);
             Assert.Equal(JTokenType.Null, Get("GetBancoByCodigo?Codigo=B" + u).Type);
             Assert.Equal(2, Get("GetAllBancos").Count(b => ((string)b["Codigo"]).EndsWith(u)));
+
+            // The database's own error reaches the caller: a bank needs its code.
+            var sinCodigo = Llamar(HttpMethod.Post, "CreateBanco", new { Nombre = "Banco D " + u, Estado = true, FechaRegistro = DateTime.Now }, Admin());
+            Falla(sinCodigo, HttpStatusCode.InternalServerError);
+            Assert.Contains("\"Codigo\"", (string)sinCodigo.Item2);
         }
 
         [Fact]

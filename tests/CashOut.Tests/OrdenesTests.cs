@@ -45,7 +45,7 @@ namespace CashOut.Tests
             Assert.True((bool)Post("CerrarOrdenDispersion", new { IdOrdenDispersion = idB }));
             Assert.Equal(9, (int)Get("GetOrdenDispersionById?Id=" + idB)["IdEstado"]);
             Assert.Equal(new[] { idA, idB }, Get("GetOrdenDispersionByIdCliente?IdCliente=" + idCliente).Select(o => (int)o["Id"]).OrderBy(i => i));
-            Assert.True(Ids(Get("GetOrdenDispersionByIdEstado?IdEstado=9")).Contains(idB));
+            Assert.Contains(idB, Ids(Get("GetOrdenDispersionByIdEstado?IdEstado=9")));
             Assert.Equal(2, Get("GetAllOrdenDispersiones").Count(o => (int?)o["IdCliente"] == idCliente));
         }
 
@@ -147,15 +147,15 @@ namespace CashOut.Tests
             Assert.Equal(JTokenType.Null, Get("GetDatosSAPById?Id=" + uno).Type);
             Assert.Equal(new[] { dos }, Ids(Get("GetDatosSAPByIdOrden?IdOrden=" + idOrden)));
 
-            Assert.True(Ids(Get("GetAllDatosSAPs")).Contains(dos));
-            Assert.True(Ids(Get("GetDatosSAPDateRange?FechaIni=" + hoy + "&FechaFin=" + hoy)).Contains(dos));
-            Assert.True(Ids(Get("GetDatosSAPByIdEstado?IdEstado=3")).Contains(dos));
-            Assert.True(Ids(Get("GetDatosSAPByTipoEstado?EsFinal=false&EsError=false&FechaIni=" + hoy + "&FechaFin=" + hoy)).Contains(dos));
+            Assert.Contains(dos, Ids(Get("GetAllDatosSAPs")));
+            Assert.Contains(dos, Ids(Get("GetDatosSAPDateRange?FechaIni=" + hoy + "&FechaFin=" + hoy)));
+            Assert.Contains(dos, Ids(Get("GetDatosSAPByIdEstado?IdEstado=3")));
+            Assert.Contains(dos, Ids(Get("GetDatosSAPByTipoEstado?EsFinal=false&EsError=false&FechaIni=" + hoy + "&FechaFin=" + hoy)));
             JToken largo = Assert.Single(Get("GetDatosSAPCustomByDatesAndClient?FechaIni=" + hoy + "&FechaFin=" + hoy + "&IdCliente=" + idCliente));
             Assert.Equal(new[] { dos.ToString(), "Aceptado" }, new[] { (string)largo["Id"], (string)largo["NombreEstado"] });
             Assert.Equal(new[] { dos }, Ids(Get("GetDatosSAPCustomByTypeStatusDatesAndClient?EsFinal=false&EsError=false&FechaIni=" + hoy + "&FechaFin=" + hoy + "&IdCliente=" + idCliente)));
-            Assert.True(Ids(Get("GetDatosSAPCustomByStatus?IdEstado=3")).Contains(dos));
-            Assert.True(Ids(Get("GetDatosSAPCustomByStatusCompliance?IdEstadoCumplimiento=1")).Contains(dos));
+            Assert.Contains(dos, Ids(Get("GetDatosSAPCustomByStatus?IdEstado=3")));
+            Assert.Contains(dos, Ids(Get("GetDatosSAPCustomByStatusCompliance?IdEstadoCumplimiento=1")));
             Assert.Equal(1, Get("GetCountDatosSapLastMonth?IdCliente=" + idCliente).Sum(d => (int)d["Value"]));
         }
 
