@@ -20,7 +20,8 @@ namespace CashOut.Tests
         public static readonly string Url = Environment.GetEnvironmentVariable("CASHOUT_URL") ?? "http://127.0.0.1:8733/CashOutService.svc/";
         private static readonly HttpClient http = new HttpClient();
         private static readonly JsonSerializerSettings json = new JsonSerializerSettings { DateFormatHandling = DateFormatHandling.MicrosoftDateFormat };
-        private static string tokenAdmin;
+        // One login for the whole run: each Login replaces the user's stored token.
+        private static readonly Lazy<string> tokenAdmin = new Lazy<string>(() => Login("admin", "Admin123*"));
 
         /// <summary>Web.config's appSettings, as the service reads them.</summary>
         public static string Ajuste(string clave)
@@ -82,7 +83,7 @@ namespace CashOut.Tests
         /// <summary>The seeded administrator (README).</summary>
         public static string Admin()
         {
-            return tokenAdmin ?? (tokenAdmin = Login("admin", "Admin123*"));
+            return tokenAdmin.Value;
         }
 
         public static string Unico()
