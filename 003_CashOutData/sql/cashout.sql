@@ -534,12 +534,7 @@ LANGUAGE sql STABLE AS $$
 $$;
 
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPGetById"("@Id" integer DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text)
+RETURNS SETOF "VW_DatosSAP"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAP" v WHERE v."Id" = "@Id";
 $$;
@@ -547,12 +542,7 @@ $$;
 -- A line with this Referencia among the lines of the client's orders (used to reject duplicates).
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPGetByReferencia"(
     "@Referencia" text DEFAULT NULL, "@IdCliente" integer DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text)
+RETURNS SETOF "VW_DatosSAP"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAP" v
     JOIN "OrdenDispersion" o ON o."Id" = v."IdOrdenDispersion"
@@ -561,12 +551,7 @@ LANGUAGE sql STABLE AS $$
 $$;
 
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPGetAllByOrdenDispersion"("@IdOrdenDispersion" integer DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text)
+RETURNS SETOF "VW_DatosSAP"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAP" v WHERE v."IdOrdenDispersion" = "@IdOrdenDispersion" ORDER BY v."Id";
 $$;
@@ -575,12 +560,7 @@ $$;
 -- not final). ValidarDatosOrden calls it with false to find the lines still in process.
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPGetAllByOrdenDispersionTipoEstado"(
     "@IdOrdenDispersion" integer DEFAULT NULL, "@EsFinal" boolean DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text)
+RETURNS SETOF "VW_DatosSAP"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAP" v
     LEFT JOIN "Estados" e ON e."Id" = v."IdEstado"
@@ -590,12 +570,7 @@ LANGUAGE sql STABLE AS $$
 $$;
 
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPGetAllByEstados"("@IdEstado" integer DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text)
+RETURNS SETOF "VW_DatosSAP"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAP" v WHERE v."IdEstado" = "@IdEstado" ORDER BY v."Id";
 $$;
@@ -603,12 +578,7 @@ $$;
 -- Lines registered (FechaRegistro) between the two days, both inclusive; a NULL day is no bound.
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPGetByDateRange"(
     "@FechaInicial" text DEFAULT NULL, "@FechaFinal" text DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text)
+RETURNS SETOF "VW_DatosSAP"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAP" v
     WHERE (NULLIF(btrim("@FechaInicial"), '') IS NULL OR v."FechaRegistro" >= NULLIF(btrim("@FechaInicial"), '')::date)
@@ -620,12 +590,7 @@ $$;
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPGetAllByTypeEstado"(
     "@EsFinal" boolean DEFAULT NULL, "@EsError" boolean DEFAULT NULL,
     "@FechaInicial" text DEFAULT NULL, "@FechaFinal" text DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text)
+RETURNS SETOF "VW_DatosSAP"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAP" v
     LEFT JOIN "Estados" e ON e."Id" = v."IdEstado"
@@ -640,12 +605,7 @@ $$;
 -- reading the bank's answer file.
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPGetAllByOrdenDocumento"(
     "@IdOrdenDispersion" integer DEFAULT NULL, "@Documento" text DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text)
+RETURNS SETOF "VW_DatosSAP"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAP" v
     WHERE v."IdOrdenDispersion" = "@IdOrdenDispersion"
@@ -680,14 +640,7 @@ $$;
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPCustomQuery"(
     "@FechaInicio" text DEFAULT NULL, "@FechaFin" text DEFAULT NULL,
     "@IdCliente" integer DEFAULT NULL, "@IsClient" boolean DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text,
-    "IdCliente" integer, "NombreEstado" text, "ClaseEstado" text, "Usuario" text, "Cliente" text,
-    "NombreBanco" text, "EstadoCumplimiento" text)
+RETURNS SETOF "VW_DatosSAPLarge"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAPLarge" v
     WHERE (NULLIF(btrim("@FechaInicio"), '') IS NULL OR v."FechaRegistro" >= NULLIF(btrim("@FechaInicio"), '')::date)
@@ -702,14 +655,7 @@ CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPGetByTypeStatusAndClient"(
     "@EsFinal" boolean DEFAULT NULL, "@EsError" boolean DEFAULT NULL,
     "@FechaInicio" text DEFAULT NULL, "@FechaFin" text DEFAULT NULL,
     "@IdCliente" integer DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text,
-    "IdCliente" integer, "NombreEstado" text, "ClaseEstado" text, "Usuario" text, "Cliente" text,
-    "NombreBanco" text, "EstadoCumplimiento" text)
+RETURNS SETOF "VW_DatosSAPLarge"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAPLarge" v
     LEFT JOIN "Estados" e ON e."Id" = v."IdEstado"
@@ -722,28 +668,14 @@ LANGUAGE sql STABLE AS $$
 $$;
 
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPCustomByStatus"("@IdEstado" integer DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text,
-    "IdCliente" integer, "NombreEstado" text, "ClaseEstado" text, "Usuario" text, "Cliente" text,
-    "NombreBanco" text, "EstadoCumplimiento" text)
+RETURNS SETOF "VW_DatosSAPLarge"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAPLarge" v WHERE v."IdEstado" = "@IdEstado"
     ORDER BY v."FechaRegistro" DESC, v."Id" DESC;
 $$;
 
 CREATE OR REPLACE FUNCTION "PA_SEL_DatosSAPCustomByStatusCompliance"("@IdEstadoCumplimiento" integer DEFAULT NULL)
-RETURNS TABLE("Id" integer, "IdOrdenDispersion" integer, "NumeroCuenta" text, "TipoCuenta" text,
-    "BancoReceptor" text, "TipoCuentaReceptor" text, "NumeroCuentaReceptor" text,
-    "IdentificacionReceptor" text, "NombreDestinatario" text, "Descripcion" text, "Valor" text,
-    "CorreoElectronico" text, "IdEstado" integer, "Estado" boolean, "FechaRegistro" timestamp,
-    "IdUsuarioSistema" integer, "CausalRechazo" text, "Observacion" text, "IdConsultaLaft" integer,
-    "Referencia" text, "IdEstadoCumplimiento" integer, "DocTipoReceptor" text,
-    "IdCliente" integer, "NombreEstado" text, "ClaseEstado" text, "Usuario" text, "Cliente" text,
-    "NombreBanco" text, "EstadoCumplimiento" text)
+RETURNS SETOF "VW_DatosSAPLarge"
 LANGUAGE sql STABLE AS $$
     SELECT v.* FROM "VW_DatosSAPLarge" v WHERE v."IdEstadoCumplimiento" = "@IdEstadoCumplimiento"
     ORDER BY v."FechaRegistro" DESC, v."Id" DESC;
