@@ -34,7 +34,6 @@ sealed class Session(TcpClient client, string pgHost, int pgPort, int spid)
 {
     const byte Done = 0xFD, DoneProc = 0xFE, DoneInProc = 0xFF;
     const int PacketSize = 4096;
-    static readonly bool Trace = Environment.GetEnvironmentVariable("TDS_TRACE") is not null;   // log every request
 
     readonly NetworkStream net = client.GetStream();
     byte packetId = 1;
@@ -50,7 +49,6 @@ sealed class Session(TcpClient client, string pgHost, int pgPort, int spid)
         {
             while (await ReadMessageAsync() is var (type, status, payload))
             {
-                if (Trace) Console.Error.WriteLine($"[spid {spid}] message type {type} status 0x{status:X2} ({payload.Length} bytes)");
                 var w = new TdsWriter();
                 bool keepOpen = await HandleAsync(type, status, payload, w);
                 await SendAsync(w.ToArray());
