@@ -201,9 +201,10 @@ namespace CashOut
                     datosSAP.IdEstado = eb.GetAll().Where(x => (x.Nombre == "Aceptado")).FirstOrDefault().Id;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                datosSAP.IdEstado = eb.GetAll().Where(x => (x.Nombre == "Aceptado")).FirstOrDefault().Id;
+                datosSAP.IdEstado = eb.GetAll().Where(x => x.Nombre == "En revisión").FirstOrDefault().Id;
+                datosSAP.Observacion = "No fue posible consultar las listas restrictivas: " + ex.Message;
             }
 
             datosSAP.IdUsuarioSistema = UserLogResp.Id;
@@ -523,6 +524,14 @@ namespace CashOut
         public void ForgotPassUsuarioSistema(UsuarioSistemaModel usuarioSistema)
         {
             UsuarioSistemaBusiness bus = new UsuarioSistemaBusiness();
+            string userToken = "";
+            TokenValidationHandler.TryRetrieveToken(out userToken);
+            UsuarioSistemaModel UserLogResp = bus.GetByToken(userToken);
+            //Solo el mismo usuario, o un perfil que puede actualizar usuarios, cambia la contraseña
+            if (UserLogResp == null || (UserLogResp.Id != usuarioSistema.Id && UserLogResp.Perfil != "Administrador" && UserLogResp.Perfil != "Coordinador"))
+            {
+                throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("004", "No tiene permisos para cambiar la contraseña de otro usuario"), HttpStatusCode.Forbidden);
+            }
             UsuarioSistemaModel user = bus.GetById(usuarioSistema.Id);
             user.Password = usuarioSistema.Password;
             bus.Update(user);
@@ -604,6 +613,8 @@ namespace CashOut
                     throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("001", "Ya existe una orden de dispersion para la trasaccion " + idTransaccionTormeria, "CrearDispersionDesdeTransaccionTormeria"),
                                      HttpStatusCode.BadRequest);
                 }
+
+                ValidarResumenesCompliance(transaccionMerchant.AdditionalData.Message.transacciones, "CrearDispersionDesdeTransaccionTormeria");
 
                 //Movimiento en clientes movimientos
                 clientesMovimientosBusiness.Create(new ClientesMovimientosModel()
@@ -712,6 +723,8 @@ namespace CashOut
                                      HttpStatusCode.BadRequest);
                 }
 
+                ValidarResumenesCompliance(transaccionMerchant.AdditionalData.Message.transacciones, "CrearDispersionDesdeDalvoVel");
+
                 //Movimiento en clientes movimientos
                 clientesMovimientosBusiness.Create(new ClientesMovimientosModel()
                 {
@@ -780,6 +793,25 @@ namespace CashOut
             return 0;//Devuelvo 0 por si las tarifas son asignadas a otra pasarella
         }
 
+
+        /// <summary>
+        /// Antes de registrar el movimiento y la orden, cada documento de las transacciones debe
+        /// tener su resumen en Compliance, de donde salen los datos bancarios de la dispersión.
+        /// </summary>
+        private static void ValidarResumenesCompliance(List<TransaccionesCO> transacciones, string metodo)
+        {
+            ResumenPersonasComplianceBusiness resumenPersonasComplianceBusiness = new ResumenPersonasComplianceBusiness();
+            foreach (TransaccionesCO transaccion in transacciones)
+            {
+                Dictionary<string, string> queryParams = new Dictionary<string, string>();
+                queryParams.Add("Documento", transaccion.NIT);
+                if (resumenPersonasComplianceBusiness.GetResumenPersonaByQuery(queryParams).FirstOrDefault() == null)
+                {
+                    throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("001", "El documento " + transaccion.NIT + " no tiene registro en Compliance", metodo),
+                                     HttpStatusCode.BadRequest);
+                }
+            }
+        }
 
         #endregion Dispersión Desde Otros Sistemas
 

@@ -382,11 +382,11 @@ namespace CashOut
 
         [OperationContract]
         [AllowAnonymous]
-        [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, UriTemplate = "Login?UserName={UserName}&PassWord={PassWord}")]
+        [WebInvoke(Method = "POST", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json, UriTemplate = "Login?UserName={UserName}")]
         UsuarioSistemaModel Login(string UserName, string PassWord);
 
         [OperationContract]
-        [AllowAnonymous]
+        [AuthorizeRole(new[] { "Todos" })]
         [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json)]
         void ForgotPassUsuarioSistema(UsuarioSistemaModel usuarioSistema);
         #endregion

@@ -102,6 +102,10 @@ namespace CashOut
             {
                 throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("001", "El token es inválido."), HttpStatusCode.Unauthorized);
             }
+            catch (SecurityTokenMalformedException mEx)
+            {
+                throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("001", "El token es inválido."), HttpStatusCode.Unauthorized);
+            }
             catch (Exception ex)
             {
                 HttpStatusCode statusCode = HttpStatusCode.InternalServerError;

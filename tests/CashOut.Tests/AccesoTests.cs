@@ -22,8 +22,13 @@ namespace CashOut.Tests
             Assert.Equal(token, (string)Get("GetUsuarioSistemaById?Id=" + id)["TokenSession"]);
             Assert.NotNull(Get("GetAllBancos", token));
 
-            Assert.Null(Llamar(HttpMethod.Post, "ForgotPassUsuarioSistema", new { Id = id, Password = Md5("nueva") }).Item2);
-            Falla(Llamar(HttpMethod.Get, "Login?UserName=o" + u + "&PassWord=" + Md5("vieja")), HttpStatusCode.Forbidden, "003");
+            Assert.NotEqual(HttpStatusCode.OK, Llamar(HttpMethod.Get, "Login?UserName=o" + u + "&PassWord=" + Md5("vieja")).Item1);
+
+            int idCliente;
+            Falla(Llamar(HttpMethod.Post, "ForgotPassUsuarioSistema", new { Id = id, Password = Md5("nueva") }), HttpStatusCode.Forbidden, "003");
+            Falla(Llamar(HttpMethod.Post, "ForgotPassUsuarioSistema", new { Id = id, Password = Md5("nueva") }, UsuarioDeCliente("Operador", out idCliente)), HttpStatusCode.Forbidden, "004");
+            Assert.Null(Llamar(HttpMethod.Post, "ForgotPassUsuarioSistema", new { Id = id, Password = Md5("nueva") }, token).Item2);
+            Falla(Llamar(HttpMethod.Post, "Login?UserName=o" + u, Md5("vieja")), HttpStatusCode.Forbidden, "003");
             Assert.NotNull(Get("GetAllBancos", Login("o" + u, "nueva")));
         }
 
@@ -43,7 +48,7 @@ namespace CashOut.Tests
             string operador = UsuarioDeCliente("Operador", out idCliente);
             Falla(Llamar(HttpMethod.Post, "CreateBanco", new { Nombre = "X", Codigo = "X" }, operador), HttpStatusCode.Forbidden, "004");
             Assert.NotNull(Get("GetAllBancos", operador));
-            Falla(Llamar(HttpMethod.Get, "Login?UserName=admin&PassWord=" + Md5("otra")), HttpStatusCode.Forbidden, "003");
+            Falla(Llamar(HttpMethod.Post, "Login?UserName=admin", Md5("otra")), HttpStatusCode.Forbidden, "003");
         }
 
         /// <summary>A token signed with the given secret, with the settings' audience and issuer.</summary>

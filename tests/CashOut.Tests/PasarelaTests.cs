@@ -49,6 +49,12 @@ namespace CashOut.Tests
             Assert.All(lineas, l => Assert.Equal(3, (int)l["IdEstado"]));
 
             Falla(Dispersar("CrearDispersionDesdeTransaccionTormeria", id, "m" + u, "clave" + u), HttpStatusCode.BadRequest, "001");
+            foreach (string operacion in new[] { "CrearDispersionDesdeTransaccionTormeria", "CrearDispersionDesdeDalvoVel" })
+            {
+                Falla(Dispersar(operacion, Transaccion("Exitosa", true, "800100200", "999"), "m" + u, "clave" + u), HttpStatusCode.BadRequest, "001");
+            }
+            Assert.Single(Get("GetClientesMovimientoByIdCliente?IdCliente=" + idCliente));
+            Assert.Single(Get("GetOrdenDispersionByIdCliente?IdCliente=" + idCliente));
             Assert.Equal(0, (int)Correcto(Dispersar("CrearDispersionDesdeDalvoVel", Transaccion("Exitosa", false, "800100200"), "m" + u, "clave" + u)));
             Falla(Dispersar("CrearDispersionDesdeDalvoVel", Transaccion("Exitosa", true, "800100200"), "m" + u, "otra"), HttpStatusCode.Forbidden, "003");
         }

@@ -77,7 +77,7 @@ namespace CashOut.Tests
 
         public static string Login(string usuario, string clave)
         {
-            return (string)Get("Login?UserName=" + usuario + "&PassWord=" + Md5(clave), "")["TokenSession"];
+            return (string)Correcto(Llamar(HttpMethod.Post, "Login?UserName=" + usuario, Md5(clave)))["TokenSession"];
         }
 
         /// <summary>The seeded administrator (README).</summary>
