@@ -432,7 +432,7 @@ namespace CashOut.Business
                     linea += data.IdentificacionReceptor.PadRight(12);
                     linea += data.NombreDestinatario.PadRight(22);
                     linea += data.Descripcion.PadRight(80);
-                    linea += data.Valor.Replace(".", "0").PadLeft(15, '0');
+                    linea += string.Format("{0:000000000000000}", decimal.Parse(data.Valor) * 100);
                     linea += data.CorreoElectronico != "" ? data.CorreoElectronico.PadRight(60) : "";
                     sb.AppendLine(linea);
                 }
@@ -636,7 +636,7 @@ namespace CashOut.Business
                     linea += data.IdentificacionReceptor.PadRight(12) + ",";
                     linea += data.NombreDestinatario.PadRight(22) + ",";
                     linea += data.Descripcion.PadRight(80) + ",";
-                    linea += data.Valor.Replace(".", "0").PadLeft(15, '0') + ",";
+                    linea += string.Format("{0:000000000000000}", decimal.Parse(data.Valor) * 100) + ",";
                     linea += (data.CorreoElectronico != "" ? data.CorreoElectronico.PadRight(60) : "") + ",";
                     linea += new EstadosDataMapper().GetById(data.IdEstado).Nombre + ",";
                     linea += data.CausalRechazo + ",";
@@ -660,7 +660,7 @@ namespace CashOut.Business
                 DatosSAPModel dataSAPCuenta = datosSAP[0];
                 string linea = "";
                 DateTime fecha = DateTime.Now;
-                float totalValores = datosSAP.Sum(x => float.Parse(x.Valor));
+                decimal totalValores = datosSAP.Sum(x => decimal.Parse(x.Valor));
 
                 if( dataSAPCuenta.NumeroCuenta.Length>1)
                 {
@@ -733,7 +733,7 @@ namespace CashOut.Business
                             string valor = linea.Substring(162, 15).Trim();
                             datoSAP.Valor = valor.Substring(0, valor.Length - 2).Trim() + "." + valor.Substring(valor.Length - 2).Trim();
 
-                            datoSAP.CorreoElectronico = linea.Length > 177 ? linea.Substring(177, 60).Trim() : "";
+                            datoSAP.CorreoElectronico = linea.Length > 177 ? linea.Substring(177, Math.Min(60, linea.Length - 177)).Trim() : "";
 
                             datoSAP.FechaRegistro = DateTime.Now;
                             datoSAP.Estado = true;
@@ -957,16 +957,21 @@ namespace CashOut.Business
                 UsuarioSistemaDataMapper usuarioSistemaDataMapper = new UsuarioSistemaDataMapper();
                 UsuarioSistemaModel usuario = usuarioSistemaDataMapper.GetByToken(auth);
 
+                StringBuilder csv = new StringBuilder();
                 using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(cargaRespuesta.base64BinaryArchivo)))
                 {
                     SpreadsheetInfo.SetLicense("FREE-LIMITED-KEY");
                     ExcelFile workbook = ExcelFile.Load(stream);
                     ExcelWorksheet worksheet = workbook.Worksheets[0];
                     int rowTotals = worksheet.Rows.Count;
+                    //Cada fila de la hoja se lee como una linea del archivo de respuesta, con sus columnas separadas por comas
+                    for (int i = 0; i < rowTotals; i++)
+                    {
+                        csv.AppendLine(string.Join(",", Enumerable.Range(0, 13).Select(j => worksheet.Rows[i].Cells[j].Value?.ToString())));
+                    }
                 }
 
-                using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(cargaRespuesta.base64BinaryArchivo)))
-                using (StreamReader reader = new StreamReader(stream))
+                using (StringReader reader = new StringReader(csv.ToString()))
                 {
                     try
                     {

@@ -41,8 +41,7 @@ namespace CashOut.Business
 
 		public override string ToString()
 			{
-			// Uses the 12-hour hh with no AM/PM marker, so 14:05 and 02:05 print the same.
-			return string.Format("{0} {1} {2: yyyy-MM-dd hh:mm:ss} {3}", this.ErrorCode, this.Descripcion, this.Fecha, Url);
+			return string.Format("{0} {1} {2: yyyy-MM-dd HH:mm:ss} {3}", this.ErrorCode, this.Descripcion, this.Fecha, Url);
 			}
 
 		public void Throw()

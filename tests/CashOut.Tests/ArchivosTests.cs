@@ -61,7 +61,9 @@ namespace CashOut.Tests
             JArray lineas = Orden(token, Linea(banco, "20", "A" + u, "1500.0"), Linea(banco, "21", "B" + u, "2500.0"));
             string plano = (string)Get("GetArchivoDatosSAPByOrden?IdOrden=" + lineas[0]["IdOrdenDispersion"], token);
 
-            int idOrden = (int)Post("SetArchivoDatosSAPByOrden", new { nombreArchivo = "pagos.txt", base64BinaryArchivo = Convert.ToBase64String(Encoding.UTF8.GetBytes(plano)) }, token);
+            // As an editor saves it: without the spaces that pad the e-mail, the last field.
+            string subido = string.Join("\n", Texto(plano).Select(l => l.TrimEnd()));
+            int idOrden = (int)Post("SetArchivoDatosSAPByOrden", new { nombreArchivo = "pagos.txt", base64BinaryArchivo = Convert.ToBase64String(Encoding.UTF8.GetBytes(subido)) }, token);
 
             JToken orden = Get("GetOrdenDispersionById?Id=" + idOrden);
             Assert.Equal(idCliente, (int)orden["IdCliente"]);
@@ -72,6 +74,7 @@ namespace CashOut.Tests
             Assert.Equal(new[] { 1500m, 2500m }, nuevas.Select(d => decimal.Parse((string)d["Valor"], CultureInfo.InvariantCulture)));
             Assert.Equal(new[] { banco, "21", "Nombre B" + u, "b" + u + "@correo.co" },
                 new[] { (string)nuevas[1]["BancoReceptor"], (string)nuevas[1]["TipoCuentaReceptor"], (string)nuevas[1]["NombreDestinatario"], (string)nuevas[1]["CorreoElectronico"] });
+            Assert.Equal(plano, (string)Get("GetArchivoDatosSAPByOrden?IdOrden=" + idOrden, token));
         }
 
         [Fact]
