@@ -22,7 +22,7 @@ namespace CashOut.Data
         {
             //Obtenemos la cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             //Abrimos la conexion a la base de datos
             cn.Open();
@@ -31,13 +31,11 @@ namespace CashOut.Data
             SqlCommand cmd = new SqlCommand("dbo.PA_INS_Bancos", cn);
             cmd.CommandType = CommandType.StoredProcedure; //establecemos el tipo de comando, se ejecutara un procedimiento almacenado
 
-            // The ternary passes item.Nombre unchanged, so a null Nombre reaches AddWithValue as a
-            // plain null rather than DBNull.Value.
-            cmd.Parameters.AddWithValue("@Nombre", item.Nombre == null ? null : item.Nombre);
+            // A null Nombre is sent as DBNull.Value, so the procedure receives SQL NULL.
+            cmd.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
             cmd.Parameters.AddWithValue("@Codigo", item.Codigo);
-            // Estado is nullable; when it has no value, a plain null is passed here as well, not
-            // DBNull.Value.
-            cmd.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (bool?)item.Estado.Value : null);
+            // Estado is nullable; when it has no value, DBNull.Value is sent here as well.
+            cmd.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (object)item.Estado.Value : DBNull.Value);
             cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro);
             
             //System.Data.SqlClient.SqlDataReader().Reader = Lee filas de un flujo de datos hacia adelante solo en secuencia.
@@ -66,7 +64,7 @@ namespace CashOut.Data
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             // Update needs item.Id to point at an existing row. The affected-row count from
             // ExecuteNonQuery is not checked, so an Id that matches nothing passes silently.
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion); 
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion); 
 
             //Abrimos la conexion a la base de datos
             cn.Open();
@@ -75,9 +73,9 @@ namespace CashOut.Data
             cmd.CommandType = CommandType.StoredProcedure;
 
             cmd.Parameters.AddWithValue("@Id", item.Id);
-            cmd.Parameters.AddWithValue("@Nombre", item.Nombre == null ? null : item.Nombre);
+            cmd.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
             cmd.Parameters.AddWithValue("@Codigo", item.Codigo);
-            cmd.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (bool?)item.Estado.Value : null);
+            cmd.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (object)item.Estado.Value : DBNull.Value);
             cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro);
 
             //sqlcommand().ExecureNonQuery():ejecuta instuccion transac-sql en lugar de una conexion;  insert, delete, update,set y create table. en estos caos el procesador de consultas de sql server saca el numero de filas afectadas por la intrucion transact-sql
@@ -91,7 +89,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 
@@ -114,8 +112,8 @@ namespace CashOut.Data
                     FechaRegistro = (DateTime)reader["FechaRegistro"]
                 });
             }
-            // The connection is only closed on the success path. An exception from Read or from a
-            // cast skips this line and leaves the connection open.
+            // An exception from Read or from a cast skips this line; the using declaration still
+            // closes the connection.
             cn.Close(); //Cerramos Conexion
 
             return lista;
@@ -128,7 +126,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 
@@ -165,7 +163,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 

@@ -18,27 +18,25 @@ namespace CashOut.Data
         /// </summary>
         public ClientesModel Create(ClientesModel item)
         {
-            SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_INS_Clientes", con);
             cmd.CommandType = CommandType.StoredProcedure;
-            // SqlClient treats a parameter whose Value is null (not DBNull.Value) as not supplied.
-            // For these optional fields the procedure's declared default applies, and a parameter
-            // with no default raises an error.
-            cmd.Parameters.AddWithValue("@Nombre", (object)(item.Nombre == null ? null : item.Nombre));
-            cmd.Parameters.AddWithValue("@Identificacion", (object)(item.Identificacion == null ? null : item.Identificacion));
-            cmd.Parameters.AddWithValue("@Estado", (object)(item.Estado == null ? null : (bool?)item.Estado));
+            // Optional fields left null are sent as DBNull.Value, so the procedure stores SQL NULL.
+            cmd.Parameters.AddWithValue("@Nombre", (object)(item.Nombre == null ? (object)DBNull.Value : item.Nombre));
+            cmd.Parameters.AddWithValue("@Identificacion", (object)(item.Identificacion == null ? (object)DBNull.Value : item.Identificacion));
+            cmd.Parameters.AddWithValue("@Estado", (object)(item.Estado == null ? (object)DBNull.Value : (bool?)item.Estado));
             // A missing registration date is filled with DateTime.Now, the server's local time, so
             // inserts always send a date. Update, by contrast, passes null through.
             cmd.Parameters.AddWithValue("@FechaRegistro", (object)(item.FechaRegistro == null ? DateTime.Now : item.FechaRegistro));
-            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)(item.IdUsuarioSistema == null ? null : (int?)item.IdUsuarioSistema));
-            cmd.Parameters.AddWithValue("@Apodo", (object)(item.Apodo == null ? null : item.Apodo));
-            cmd.Parameters.AddWithValue("@EmailNotificacion", (object)(item.EmailNotificacion == null ? null : item.EmailNotificacion));
-            cmd.Parameters.AddWithValue("@CelularNotificacion", (object)(item.CelularNotificacion == null ? null : item.CelularNotificacion));
-            cmd.Parameters.AddWithValue("@UrlNotificacion", (object)(item.UrlNotificacion == null ? null : item.UrlNotificacion));
-            cmd.Parameters.AddWithValue("@idMerchant", (object)(item.idMerchant == null ? null : item.idMerchant));
-            cmd.Parameters.AddWithValue("@idTerminal", (object)(item.idTerminal == null ? null : item.idTerminal));
-            cmd.Parameters.AddWithValue("@idForm", (object)(item.idForm == null ? null : item.idForm));
+            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)(item.IdUsuarioSistema == null ? (object)DBNull.Value : (int?)item.IdUsuarioSistema));
+            cmd.Parameters.AddWithValue("@Apodo", (object)(item.Apodo == null ? (object)DBNull.Value : item.Apodo));
+            cmd.Parameters.AddWithValue("@EmailNotificacion", (object)(item.EmailNotificacion == null ? (object)DBNull.Value : item.EmailNotificacion));
+            cmd.Parameters.AddWithValue("@CelularNotificacion", (object)(item.CelularNotificacion == null ? (object)DBNull.Value : item.CelularNotificacion));
+            cmd.Parameters.AddWithValue("@UrlNotificacion", (object)(item.UrlNotificacion == null ? (object)DBNull.Value : item.UrlNotificacion));
+            cmd.Parameters.AddWithValue("@idMerchant", (object)(item.idMerchant == null ? (object)DBNull.Value : item.idMerchant));
+            cmd.Parameters.AddWithValue("@idTerminal", (object)(item.idTerminal == null ? (object)DBNull.Value : item.idTerminal));
+            cmd.Parameters.AddWithValue("@idForm", (object)(item.idForm == null ? (object)DBNull.Value : item.idForm));
             // The procedure is read as a result set because it is expected to return the new Id in
             // a column named Id.
             SqlDataReader dr = cmd.ExecuteReader();
@@ -55,30 +53,30 @@ namespace CashOut.Data
 
         /// <summary>
         /// Updates the client identified by item.Id. Every field is sent on each call, so the
-        /// procedure sees the full record. Nulls follow the same not-supplied rule as in Create.
+        /// procedure sees the full record. Nulls are sent as SQL NULL, as in Create.
         /// </summary>
         public void Update(ClientesModel item)
         {
-            SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_UPD_Clientes", con);
             cmd.CommandType = CommandType.StoredProcedure;
             // Id is a non-nullable value, so it is always sent.
             cmd.Parameters.AddWithValue("@Id", (object)(item.Id));
-            cmd.Parameters.AddWithValue("@Nombre", (object)(item.Nombre == null ? null : item.Nombre));
-            cmd.Parameters.AddWithValue("@Identificacion", (object)(item.Identificacion == null ? null : item.Identificacion));
-            cmd.Parameters.AddWithValue("@Estado", (object)(item.Estado == null ? null : (bool?)item.Estado));
+            cmd.Parameters.AddWithValue("@Nombre", (object)(item.Nombre == null ? (object)DBNull.Value : item.Nombre));
+            cmd.Parameters.AddWithValue("@Identificacion", (object)(item.Identificacion == null ? (object)DBNull.Value : item.Identificacion));
+            cmd.Parameters.AddWithValue("@Estado", (object)(item.Estado == null ? (object)DBNull.Value : (bool?)item.Estado));
             // Unlike Create, no default date is substituted here, so a null date reaches the
-            // procedure as an omitted parameter.
-            cmd.Parameters.AddWithValue("@FechaRegistro", (object)(item.FechaRegistro == null ? null : (DateTime?)item.FechaRegistro));
-            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)(item.IdUsuarioSistema == null ? null : (int?)item.IdUsuarioSistema));
-            cmd.Parameters.AddWithValue("@Apodo", (object)(item.Apodo == null ? null : item.Apodo));
-            cmd.Parameters.AddWithValue("@EmailNotificacion", (object)(item.EmailNotificacion == null ? null : item.EmailNotificacion));
-            cmd.Parameters.AddWithValue("@CelularNotificacion", (object)(item.CelularNotificacion == null ? null : item.CelularNotificacion));
-            cmd.Parameters.AddWithValue("@UrlNotificacion", (object)(item.UrlNotificacion == null ? null : item.UrlNotificacion));
-            cmd.Parameters.AddWithValue("@idMerchant", (object)(item.idMerchant == null ? null : item.idMerchant));
-            cmd.Parameters.AddWithValue("@idTerminal", (object)(item.idTerminal == null ? null : item.idTerminal));
-            cmd.Parameters.AddWithValue("@idForm", (object)(item.idForm == null ? null : item.idForm));
+            // procedure as SQL NULL.
+            cmd.Parameters.AddWithValue("@FechaRegistro", (object)(item.FechaRegistro == null ? (object)DBNull.Value : (DateTime?)item.FechaRegistro));
+            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)(item.IdUsuarioSistema == null ? (object)DBNull.Value : (int?)item.IdUsuarioSistema));
+            cmd.Parameters.AddWithValue("@Apodo", (object)(item.Apodo == null ? (object)DBNull.Value : item.Apodo));
+            cmd.Parameters.AddWithValue("@EmailNotificacion", (object)(item.EmailNotificacion == null ? (object)DBNull.Value : item.EmailNotificacion));
+            cmd.Parameters.AddWithValue("@CelularNotificacion", (object)(item.CelularNotificacion == null ? (object)DBNull.Value : item.CelularNotificacion));
+            cmd.Parameters.AddWithValue("@UrlNotificacion", (object)(item.UrlNotificacion == null ? (object)DBNull.Value : item.UrlNotificacion));
+            cmd.Parameters.AddWithValue("@idMerchant", (object)(item.idMerchant == null ? (object)DBNull.Value : item.idMerchant));
+            cmd.Parameters.AddWithValue("@idTerminal", (object)(item.idTerminal == null ? (object)DBNull.Value : item.idTerminal));
+            cmd.Parameters.AddWithValue("@idForm", (object)(item.idForm == null ? (object)DBNull.Value : item.idForm));
             cmd.ExecuteNonQuery();
             con.Close();
         }
@@ -89,7 +87,7 @@ namespace CashOut.Data
         /// </summary>
         public List<ClientesModel> GetAll()
         {
-            SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesGetAll", con);
             cmd.CommandType = CommandType.StoredProcedure;
@@ -128,7 +126,7 @@ namespace CashOut.Data
         /// </summary>
         public ClientesModel GetById(int Id)
         {
-            SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesGetById", con);
             cmd.CommandType = CommandType.StoredProcedure;
@@ -166,7 +164,7 @@ namespace CashOut.Data
         /// </summary>
         public ClientesModel GetByIdUsuario(int IdUsuario)
         {
-            SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesGetByIdUsuario", con);
             cmd.CommandType = CommandType.StoredProcedure;

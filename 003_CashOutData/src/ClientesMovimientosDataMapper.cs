@@ -15,20 +15,20 @@ namespace CashOut.Data
         public ClientesMovimientosModel Create(ClientesMovimientosModel item)
         {
             Conexion cnn = new Conexion(2);
-            SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
+            using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_INS_ClientesMovimientos", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
-            cmd.Parameters.AddWithValue("@IdCliente", (int?)item.IdCliente);
-            cmd.Parameters.AddWithValue("@Valor", (decimal?)item.Valor);
+            cmd.Parameters.AddWithValue("@IdCliente", (object)item.IdCliente ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@Valor", (object)item.Valor ?? DBNull.Value);
             // A movement date left null is stamped with the local server time, so the row never
             // reaches the procedure without one.
             cmd.Parameters.AddWithValue("@FechaMovimiento", (DateTime?)(item.FechaMovimiento.HasValue == false ? DateTime.Now : item.FechaMovimiento)); ;
-            cmd.Parameters.AddWithValue("@Estado", (bool?)item.Estado);
+            cmd.Parameters.AddWithValue("@Estado", (object)item.Estado ?? DBNull.Value);
             // Same defaulting as the movement date, so a new row gets the registration time from
             // this machine's clock.
             cmd.Parameters.AddWithValue("@FechaRegistro", (DateTime?)(item.FechaRegistro.HasValue == false ? DateTime.Now : item.FechaRegistro));
-            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (int?)item.IdUsuarioSistema);
+            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema ?? DBNull.Value);
             // A null remark is sent as an empty string, so created rows never store a null remark
             // from here.
             cmd.Parameters.AddWithValue("@Observacion", (string)item.Observacion ?? "");
@@ -48,25 +48,24 @@ namespace CashOut.Data
         }
 
         /// <summary>
-        /// Unlike Create, null dates are passed through unchanged here, so no time is filled in on
+        /// Unlike Create, null dates are sent as SQL NULL here, so no time is filled in on
         /// update.
         /// </summary>
         public void Update(ClientesMovimientosModel item)
         {
             Conexion cnn = new Conexion(2);
-            SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
+            using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_UPD_ClientesMovimientos", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@Id", item.Id);
-            cmd.Parameters.AddWithValue("@IdCliente", (int?)item.IdCliente);
-            cmd.Parameters.AddWithValue("@Valor", (decimal?)item.Valor);
-            // A null DateTime? given to AddWithValue fails when the command executes, so callers
-            // must set both dates before updating.
-            cmd.Parameters.AddWithValue("@FechaMovimiento", (DateTime?)item.FechaMovimiento);
-            cmd.Parameters.AddWithValue("@Estado", (bool?)item.Estado);
-            cmd.Parameters.AddWithValue("@FechaRegistro", (DateTime?)item.FechaRegistro);
-            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (int?)item.IdUsuarioSistema);
+            cmd.Parameters.AddWithValue("@IdCliente", (object)item.IdCliente ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@Valor", (object)item.Valor ?? DBNull.Value);
+            // A null date is sent as DBNull.Value, so the procedure receives SQL NULL.
+            cmd.Parameters.AddWithValue("@FechaMovimiento", (object)item.FechaMovimiento ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@Estado", (object)item.Estado ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@FechaRegistro", (object)item.FechaRegistro ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@Observacion", (string)item.Observacion ?? "");
 
             cmd.ExecuteNonQuery();
@@ -80,7 +79,7 @@ namespace CashOut.Data
         public List<ClientesMovimientosModel> GetAll()
         {
             Conexion cnn = new Conexion(2);
-            SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
+            using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetAll", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
@@ -113,7 +112,7 @@ namespace CashOut.Data
         public ClientesMovimientosModel GetById(int Id)
         {
             Conexion cnn = new Conexion(2);
-            SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
+            using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetById", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
@@ -148,7 +147,7 @@ namespace CashOut.Data
         public List<ClientesMovimientosModel> GetByClientes(int IdCliente)
         {
             Conexion cnn = new Conexion(2);
-            SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
+            using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetAllByClientes", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
@@ -183,7 +182,7 @@ namespace CashOut.Data
         public List<ClientesMovimientosModel> GetByClienteAndDates(int IdCliente, DateTime fechaIni, DateTime fechaFin)
         {
             Conexion cnn = new Conexion(2);
-            SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
+            using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetByClienteAndDates", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;

@@ -19,7 +19,7 @@ namespace CashOut.Data
         public ConsumosOrdenesModel Create(ConsumosOrdenesModel item)
         {
             Conexion conexion = new Conexion(2);
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
             cn.Open();
 
             SqlCommand cmd = new SqlCommand("dbo.PA_INS_ConsumosOrdenes", cn);
@@ -54,7 +54,7 @@ namespace CashOut.Data
         public void Update(ConsumosOrdenesModel item)
         {
             Conexion conexion = new Conexion(2);
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
             cn.Open();
 
             SqlCommand cmd = new SqlCommand("dbo.PA_UPD_ConsumosOrdenes", cn);
@@ -74,7 +74,7 @@ namespace CashOut.Data
         public List<ConsumosOrdenesModel> GetAll()
         {
             Conexion conexion = new Conexion(2);
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 
@@ -108,7 +108,7 @@ namespace CashOut.Data
         public ConsumosOrdenesModel GetById(int ID)
         {
             Conexion conexion = new Conexion(2);
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 
@@ -145,7 +145,7 @@ namespace CashOut.Data
         public List<ConsumosOrdenesModel> GetByOrdenDispersion(int IdOrdenDispersion)
         {
             Conexion conexion = new Conexion(2);
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 

@@ -21,37 +21,32 @@ namespace CashOut.Data
 			// Every method builds its Conexion with the same argument 2, so all of them use the
 			// same connection string.
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_INS_DatosSAP", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@IdOrdenDispersion", item.IdOrdenDispersion);
 			// Create turns a null NumeroCuenta or TipoCuenta into an empty string, so on insert
-			// both parameters always carry a value. Update passes them as plain null instead. A
+			// both parameters always carry a value. Update sends them as SQL NULL instead. A
 			// record created with these blank is stored with an empty string rather than with
 			// whatever default the procedure would apply.
 			sqlCommand.Parameters.AddWithValue("@NumeroCuenta", (item.NumeroCuenta == null) ? "" : item.NumeroCuenta);
 			sqlCommand.Parameters.AddWithValue("@TipoCuenta", (item.TipoCuenta == null) ? "" : item.TipoCuenta);
-			// The conditional yields the value unchanged, so a null property reaches AddWithValue
-			// as a plain null. SqlClient does not send a plain null as SQL NULL. It leaves the
-			// parameter unset, so the procedure's default is used, or the call fails if that
-			// parameter has no default. Only DBNull.Value, as used from @CausalRechazo on, sends
-			// an explicit NULL.
-			sqlCommand.Parameters.AddWithValue("@BancoReceptor", (item.BancoReceptor == null) ? null : item.BancoReceptor);
-			sqlCommand.Parameters.AddWithValue("@TipoCuentaReceptor", (item.TipoCuentaReceptor == null) ? null : item.TipoCuentaReceptor);
-			sqlCommand.Parameters.AddWithValue("@NumeroCuentaReceptor", (item.NumeroCuentaReceptor == null) ? null : item.NumeroCuentaReceptor);
-			sqlCommand.Parameters.AddWithValue("@IdentificacionReceptor", (item.IdentificacionReceptor == null) ? null : item.IdentificacionReceptor);
-			sqlCommand.Parameters.AddWithValue("@NombreDestinatario", (item.NombreDestinatario == null) ? null : item.NombreDestinatario);
-			sqlCommand.Parameters.AddWithValue("@Descripcion", (item.Descripcion == null) ? null : item.Descripcion);
-			sqlCommand.Parameters.AddWithValue("@Valor", (item.Valor == null) ? null : item.Valor);
-			sqlCommand.Parameters.AddWithValue("@CorreoElectronico", (item.CorreoElectronico == null) ? null : item.CorreoElectronico);
+			// A null property is sent as DBNull.Value, so the procedure receives an explicit NULL.
+			sqlCommand.Parameters.AddWithValue("@BancoReceptor", (item.BancoReceptor == null) ? (object)DBNull.Value : item.BancoReceptor);
+			sqlCommand.Parameters.AddWithValue("@TipoCuentaReceptor", (item.TipoCuentaReceptor == null) ? (object)DBNull.Value : item.TipoCuentaReceptor);
+			sqlCommand.Parameters.AddWithValue("@NumeroCuentaReceptor", (item.NumeroCuentaReceptor == null) ? (object)DBNull.Value : item.NumeroCuentaReceptor);
+			sqlCommand.Parameters.AddWithValue("@IdentificacionReceptor", (item.IdentificacionReceptor == null) ? (object)DBNull.Value : item.IdentificacionReceptor);
+			sqlCommand.Parameters.AddWithValue("@NombreDestinatario", (item.NombreDestinatario == null) ? (object)DBNull.Value : item.NombreDestinatario);
+			sqlCommand.Parameters.AddWithValue("@Descripcion", (item.Descripcion == null) ? (object)DBNull.Value : item.Descripcion);
+			sqlCommand.Parameters.AddWithValue("@Valor", (item.Valor == null) ? (object)DBNull.Value : item.Valor);
+			sqlCommand.Parameters.AddWithValue("@CorreoElectronico", (item.CorreoElectronico == null) ? (object)DBNull.Value : item.CorreoElectronico);
 			sqlCommand.Parameters.AddWithValue("@IdEstado", item.IdEstado);
 			// Estado, FechaRegistro and IdUsuarioSistema are read back as nullable. Boxing an
-			// empty nullable gives null, so these fall under the same unset-parameter rule as
-			// @BancoReceptor above, not SQL NULL.
-			sqlCommand.Parameters.AddWithValue("@Estado", (object)item.Estado);
-			sqlCommand.Parameters.AddWithValue("@FechaRegistro", (object)item.FechaRegistro);
-			sqlCommand.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema);
+			// empty nullable gives null, which the ?? turns into DBNull.Value, so SQL NULL.
+			sqlCommand.Parameters.AddWithValue("@Estado", (object)item.Estado ?? DBNull.Value);
+			sqlCommand.Parameters.AddWithValue("@FechaRegistro", (object)item.FechaRegistro ?? DBNull.Value);
+			sqlCommand.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema ?? DBNull.Value);
 			sqlCommand.Parameters.AddWithValue("@CausalRechazo", (object)((item.CausalRechazo == null) ? ((object)DBNull.Value) : ((object)item.CausalRechazo)));
 			sqlCommand.Parameters.AddWithValue("@Observacion", (object)((item.Observacion == null) ? ((object)DBNull.Value) : ((object)item.Observacion)));
 			// Boxing an empty int? yields null, so the ?? replaces it with DBNull.Value and the
@@ -86,28 +81,28 @@ namespace CashOut.Data
 		public void Update(DatosSAPModel item)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_UPD_DatosSAP", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@Id", item.Id);
 			sqlCommand.Parameters.AddWithValue("@IdOrdenDispersion", item.IdOrdenDispersion);
-			// Update passes a null NumeroCuenta or TipoCuenta as plain null, which leaves the
-			// parameter unset. Create sends an empty string in the same case.
-			sqlCommand.Parameters.AddWithValue("@NumeroCuenta", (item.NumeroCuenta == null) ? null : item.NumeroCuenta);
-			sqlCommand.Parameters.AddWithValue("@TipoCuenta", (item.TipoCuenta == null) ? null : item.TipoCuenta);
-			sqlCommand.Parameters.AddWithValue("@BancoReceptor", (item.BancoReceptor == null) ? null : item.BancoReceptor);
-			sqlCommand.Parameters.AddWithValue("@TipoCuentaReceptor", (item.TipoCuentaReceptor == null) ? null : item.TipoCuentaReceptor);
-			sqlCommand.Parameters.AddWithValue("@NumeroCuentaReceptor", (item.NumeroCuentaReceptor == null) ? null : item.NumeroCuentaReceptor);
-			sqlCommand.Parameters.AddWithValue("@IdentificacionReceptor", (item.IdentificacionReceptor == null) ? null : item.IdentificacionReceptor);
-			sqlCommand.Parameters.AddWithValue("@NombreDestinatario", (item.NombreDestinatario == null) ? null : item.NombreDestinatario);
-			sqlCommand.Parameters.AddWithValue("@Descripcion", (item.Descripcion == null) ? null : item.Descripcion);
-			sqlCommand.Parameters.AddWithValue("@Valor", (item.Valor == null) ? null : item.Valor);
-			sqlCommand.Parameters.AddWithValue("@CorreoElectronico", (item.CorreoElectronico == null) ? null : item.CorreoElectronico);
+			// Update sends a null NumeroCuenta or TipoCuenta as SQL NULL. Create sends an empty
+			// string in the same case.
+			sqlCommand.Parameters.AddWithValue("@NumeroCuenta", (item.NumeroCuenta == null) ? (object)DBNull.Value : item.NumeroCuenta);
+			sqlCommand.Parameters.AddWithValue("@TipoCuenta", (item.TipoCuenta == null) ? (object)DBNull.Value : item.TipoCuenta);
+			sqlCommand.Parameters.AddWithValue("@BancoReceptor", (item.BancoReceptor == null) ? (object)DBNull.Value : item.BancoReceptor);
+			sqlCommand.Parameters.AddWithValue("@TipoCuentaReceptor", (item.TipoCuentaReceptor == null) ? (object)DBNull.Value : item.TipoCuentaReceptor);
+			sqlCommand.Parameters.AddWithValue("@NumeroCuentaReceptor", (item.NumeroCuentaReceptor == null) ? (object)DBNull.Value : item.NumeroCuentaReceptor);
+			sqlCommand.Parameters.AddWithValue("@IdentificacionReceptor", (item.IdentificacionReceptor == null) ? (object)DBNull.Value : item.IdentificacionReceptor);
+			sqlCommand.Parameters.AddWithValue("@NombreDestinatario", (item.NombreDestinatario == null) ? (object)DBNull.Value : item.NombreDestinatario);
+			sqlCommand.Parameters.AddWithValue("@Descripcion", (item.Descripcion == null) ? (object)DBNull.Value : item.Descripcion);
+			sqlCommand.Parameters.AddWithValue("@Valor", (item.Valor == null) ? (object)DBNull.Value : item.Valor);
+			sqlCommand.Parameters.AddWithValue("@CorreoElectronico", (item.CorreoElectronico == null) ? (object)DBNull.Value : item.CorreoElectronico);
 			sqlCommand.Parameters.AddWithValue("@IdEstado", item.IdEstado);
-			sqlCommand.Parameters.AddWithValue("@Estado", (object)item.Estado);
-			sqlCommand.Parameters.AddWithValue("@FechaRegistro", (object)item.FechaRegistro);
-			sqlCommand.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema);
+			sqlCommand.Parameters.AddWithValue("@Estado", (object)item.Estado ?? DBNull.Value);
+			sqlCommand.Parameters.AddWithValue("@FechaRegistro", (object)item.FechaRegistro ?? DBNull.Value);
+			sqlCommand.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema ?? DBNull.Value);
 			sqlCommand.Parameters.AddWithValue("@CausalRechazo", (object)((item.CausalRechazo == null) ? ((object)DBNull.Value) : ((object)item.CausalRechazo)));
 			sqlCommand.Parameters.AddWithValue("@Observacion", (object)((item.Observacion == null) ? ((object)DBNull.Value) : ((object)item.Observacion)));
 			sqlCommand.Parameters.AddWithValue("@IdConsultaLaft", (object)item.IdConsultaLaft ?? ((object)DBNull.Value));
@@ -126,7 +121,7 @@ namespace CashOut.Data
 		public void Delete(int Id)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_DEL_DatosSAPById", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -144,7 +139,7 @@ namespace CashOut.Data
 		public List<DatosSAPModel> GetAll()
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAll", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -193,7 +188,7 @@ namespace CashOut.Data
 		public DatosSAPModel GetById(int Id)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetById", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -237,7 +232,7 @@ namespace CashOut.Data
 		public DatosSAPModel GetByReferencia(string Referencia, int IdCliente)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByReferencia", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -286,7 +281,7 @@ namespace CashOut.Data
 		public List<DatosSAPModel> GetByOrdenDispersion(int IdOrdenDispersion)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDispersion", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -332,7 +327,7 @@ namespace CashOut.Data
         public Dictionary<DateTime, int> GetCountDatosSapLastMonth(int IdCliente)
         {
 			Conexion conexion = new Conexion(2);
-			SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
 
 			sqlConnection.Open();
 
@@ -368,7 +363,7 @@ namespace CashOut.Data
 		public List<DatosSAPModel> GetByOrdenDispersionTipoEstado(int IdOrdenDispersion, bool esFinal)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDispersionTipoEstado", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -411,7 +406,7 @@ namespace CashOut.Data
 		public List<DatosSAPModel> GetByEstados(int IdEstado)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByEstados", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -453,7 +448,7 @@ namespace CashOut.Data
 		public List<DatosSAPModel> GetByDateRange(DateTime? FechaIni = null, DateTime? FechaFin = null)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByDateRange", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -504,7 +499,7 @@ namespace CashOut.Data
 		public List<DatosSAPModel> GetByTipoEstado(bool EsFinal, bool EsError, DateTime? FechaIni = null, DateTime? FechaFin = null)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByTypeEstado", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -549,7 +544,7 @@ namespace CashOut.Data
 		public List<DatosSAPModel> GetByOrdenDocumento(int IdOrden, string Documento)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDocumento", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -601,7 +596,7 @@ namespace CashOut.Data
 		public List<DatosSAPLargeModel> GetCustomByDatesAndClient(DateTime FechaIni, DateTime FechaFin, int? IdCliente, bool isCliente)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomQuery", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -665,7 +660,7 @@ namespace CashOut.Data
 		public List<DatosSAPLargeModel> GetCustomByTypeStatusDatesAndClient(bool EsFinal, bool EsError, DateTime FechaIni, DateTime FechaFin, int? IdCliente)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByTypeStatusAndClient", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -722,7 +717,7 @@ namespace CashOut.Data
 		public List<DatosSAPLargeModel> GetCustomByStatus(int IdEstado)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomByStatus", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -775,7 +770,7 @@ namespace CashOut.Data
 		public List<DatosSAPLargeModel> GetCustomByStatusCompliance(int IdEstadoCumplimiento)
 		{
 			Conexion Conexion = new Conexion(2);
-			SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
+			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomByStatusCompliance", SqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
@@ -841,7 +836,7 @@ namespace CashOut.Data
 			}
 			// 1️⃣ Definir la conexión
 			Conexion conexion = new Conexion(2);
-			SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
 
 			// 2️⃣ Abrir la conexión
 			sqlConnection.Open();
@@ -920,7 +915,7 @@ namespace CashOut.Data
 		private int CountCustomForCompliance(int? IdEstadoCumplimiento, DateTime? FechaIni, DateTime? FechaFin, int? IdCliente, string tipoDocumento, string numDocumento, string Nombres)
 		{
 			Conexion conexion = new Conexion(2);
-			SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
 			sqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomForCompliance", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;

@@ -16,18 +16,18 @@ namespace CashOut.Data
         {
             // Each call opens its own connection from the shared setting, so calls never share a
             // connection or transaction.
-            SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
           
             connection.Open();
             var command = new SqlCommand("dbo.PA_INS_Estados", connection);
             command.CommandType = CommandType.StoredProcedure;
  
-            command.Parameters.AddWithValue("@Nombre", item.Nombre == null ? null : item.Nombre);
-            command.Parameters.AddWithValue("@TipoEstado", item.TipoEstado == null ? null : item.TipoEstado);
-            command.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (bool?)item.Estado.Value : null);
-            command.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro.HasValue ? (DateTime?)item.FechaRegistro.Value : null);
-            command.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema.HasValue ? (int?)item.IdUsuarioSistema.Value : null);
-            command.Parameters.AddWithValue("@clase", item.clase == null ? null : item.clase);
+            command.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
+            command.Parameters.AddWithValue("@TipoEstado", item.TipoEstado == null ? (object)DBNull.Value : item.TipoEstado);
+            command.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (object)item.Estado.Value : DBNull.Value);
+            command.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro.HasValue ? (object)item.FechaRegistro.Value : DBNull.Value);
+            command.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema.HasValue ? (object)item.IdUsuarioSistema.Value : DBNull.Value);
+            command.Parameters.AddWithValue("@clase", item.clase == null ? (object)DBNull.Value : item.clase);
             // Boxing first lets a null flag be sent as DBNull.Value. A set flag is sent as its
             // boolean value.
             command.Parameters.AddWithValue("@EsFinal", (object)item.EsFinal ?? DBNull.Value);
@@ -56,7 +56,7 @@ namespace CashOut.Data
         /// </summary>
         public void Update(EstadosModel item)
         {
-            SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
    
             connection.Open();
             var command = new SqlCommand("dbo.PA_UPD_Estados", connection);
@@ -64,12 +64,12 @@ namespace CashOut.Data
   
             // Id only selects the row to update; the other parameters are the new values.
             command.Parameters.AddWithValue("@Id", item.Id);
-            command.Parameters.AddWithValue("@Nombre", item.Nombre == null ? null : item.Nombre);
-            command.Parameters.AddWithValue("@TipoEstado", item.TipoEstado == null ? null : item.TipoEstado);
-            command.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (bool?)item.Estado.Value : null);
-            command.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro.HasValue ? (DateTime?)item.FechaRegistro.Value : null);
-            command.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema.HasValue ? (int?)item.IdUsuarioSistema.Value : null);
-            command.Parameters.AddWithValue("@clase", item.clase == null ? null : item.clase);
+            command.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
+            command.Parameters.AddWithValue("@TipoEstado", item.TipoEstado == null ? (object)DBNull.Value : item.TipoEstado);
+            command.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (object)item.Estado.Value : DBNull.Value);
+            command.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro.HasValue ? (object)item.FechaRegistro.Value : DBNull.Value);
+            command.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema.HasValue ? (object)item.IdUsuarioSistema.Value : DBNull.Value);
+            command.Parameters.AddWithValue("@clase", item.clase == null ? (object)DBNull.Value : item.clase);
             command.Parameters.AddWithValue("@EsFinal", (object)item.EsFinal ?? DBNull.Value);
             command.Parameters.AddWithValue("@EsError", (object)item.EsError ?? DBNull.Value);
 
@@ -84,7 +84,7 @@ namespace CashOut.Data
         /// </summary>
         public List<EstadosModel> GetAll()
         {
-            SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
 
             connection.Open();
 
@@ -126,7 +126,7 @@ namespace CashOut.Data
         /// </summary>
         public List<EstadosModel> GetByTipo(string Tipo)
         {
-            SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
 
             connection.Open();
 
@@ -165,7 +165,7 @@ namespace CashOut.Data
         /// </summary>
         public EstadosModel GetById(int Id)
         {
-            SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
    
             connection.Open();
    

@@ -8,7 +8,7 @@ namespace CashOut.Data
 {
     /// <summary>
     /// Data mapper for client notifications. Each method opens its own connection from Conexion(2)
-    /// and closes it on the success path only.
+    /// and closes it, on failure too (using declaration).
     /// </summary>
     public class NotificacionesDataMapper
     {
@@ -20,7 +20,7 @@ namespace CashOut.Data
         {
             //Obtenemos la cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             //Abrimos la conexion a la base de datos
             cn.Open();
@@ -31,9 +31,8 @@ namespace CashOut.Data
 
             cmd.Parameters.AddWithValue("@ClientId", item.ClientId);
             cmd.Parameters.AddWithValue("@Tipo", item.Tipo == null ? (object)DBNull.Value : item.Tipo);
-            // Titulo is sent without a null check, while the fields around it map null to
-            // DBNull.Value.
-            cmd.Parameters.AddWithValue("@Titulo", item.Titulo);
+            // Titulo, like the fields around it, maps null to DBNull.Value.
+            cmd.Parameters.AddWithValue("@Titulo", item.Titulo ?? (object)DBNull.Value);
             cmd.Parameters.AddWithValue("@Mensaje", item.Mensaje == null ? (object)DBNull.Value : item.Mensaje);
             cmd.Parameters.AddWithValue("@Link", item.Link == null ? (object)DBNull.Value : item.Link);
             cmd.Parameters.AddWithValue("@Data", item.Data == null ? (object)DBNull.Value : item.Data);
@@ -62,7 +61,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             //Abrimos la conexion a la base de datos
             cn.Open();
@@ -73,7 +72,7 @@ namespace CashOut.Data
             cmd.Parameters.AddWithValue("@Id", item.Id);
             cmd.Parameters.AddWithValue("@ClientId", item.ClientId);
             cmd.Parameters.AddWithValue("@Tipo", item.Tipo == null ? (object)DBNull.Value : item.Tipo);
-            cmd.Parameters.AddWithValue("@Titulo", item.Titulo);
+            cmd.Parameters.AddWithValue("@Titulo", item.Titulo ?? (object)DBNull.Value);
             cmd.Parameters.AddWithValue("@Mensaje", item.Mensaje == null ? (object)DBNull.Value : item.Mensaje);
             cmd.Parameters.AddWithValue("@Link", item.Link == null ? (object)DBNull.Value : item.Link);
             cmd.Parameters.AddWithValue("@Data", item.Data == null ? (object)DBNull.Value : item.Data);
@@ -93,7 +92,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 
@@ -136,7 +135,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 
@@ -181,7 +180,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 
@@ -225,7 +224,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 
@@ -258,7 +257,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 
@@ -275,7 +274,7 @@ namespace CashOut.Data
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
-            SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
 

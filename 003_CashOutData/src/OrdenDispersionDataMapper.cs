@@ -21,7 +21,7 @@ namespace CashOut.Data
             // Create uses no transaction. The insert is committed by the procedure itself before
             // GetById re-reads the row.
             var cnx = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-            SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
             cn.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_INS_OrdenDispersion", cn) { CommandType = CommandType.StoredProcedure };
             cmd.Parameters.AddWithValue("@IdCliente", item.IdCliente == null ? (object)DBNull.Value : item.IdCliente);
@@ -112,21 +112,21 @@ namespace CashOut.Data
                         // as NULL.
                         datosSAPCmd.Parameters.AddWithValue("@NumeroCuenta", datosSAP.NumeroCuenta == null ? "" : datosSAP.NumeroCuenta);
                         datosSAPCmd.Parameters.AddWithValue("@TipoCuenta", datosSAP.TipoCuenta == null ? "" : datosSAP.TipoCuenta);//Se ajusta estructura del sap faltaba dar valor.
-                        datosSAPCmd.Parameters.AddWithValue("@BancoReceptor", datosSAP.BancoReceptor == null ? null : datosSAP.BancoReceptor);
-                        datosSAPCmd.Parameters.AddWithValue("@TipoCuentaReceptor", datosSAP.TipoCuentaReceptor == null ? null : datosSAP.TipoCuentaReceptor);
-                        datosSAPCmd.Parameters.AddWithValue("@NumeroCuentaReceptor", datosSAP.NumeroCuentaReceptor == null ? null : datosSAP.NumeroCuentaReceptor);
-                        datosSAPCmd.Parameters.AddWithValue("@IdentificacionReceptor", datosSAP.IdentificacionReceptor == null ? null : datosSAP.IdentificacionReceptor);
-                        datosSAPCmd.Parameters.AddWithValue("@NombreDestinatario", datosSAP.NombreDestinatario == null ? null : datosSAP.NombreDestinatario);
-                        datosSAPCmd.Parameters.AddWithValue("@Descripcion", datosSAP.Descripcion == null ? null : datosSAP.Descripcion);
-                        datosSAPCmd.Parameters.AddWithValue("@Valor", datosSAP.Valor == null ? null : datosSAP.Valor);
-                        datosSAPCmd.Parameters.AddWithValue("@CorreoElectronico", datosSAP.CorreoElectronico == null ? null : datosSAP.CorreoElectronico);
+                        datosSAPCmd.Parameters.AddWithValue("@BancoReceptor", datosSAP.BancoReceptor == null ? (object)DBNull.Value : datosSAP.BancoReceptor);
+                        datosSAPCmd.Parameters.AddWithValue("@TipoCuentaReceptor", datosSAP.TipoCuentaReceptor == null ? (object)DBNull.Value : datosSAP.TipoCuentaReceptor);
+                        datosSAPCmd.Parameters.AddWithValue("@NumeroCuentaReceptor", datosSAP.NumeroCuentaReceptor == null ? (object)DBNull.Value : datosSAP.NumeroCuentaReceptor);
+                        datosSAPCmd.Parameters.AddWithValue("@IdentificacionReceptor", datosSAP.IdentificacionReceptor == null ? (object)DBNull.Value : datosSAP.IdentificacionReceptor);
+                        datosSAPCmd.Parameters.AddWithValue("@NombreDestinatario", datosSAP.NombreDestinatario == null ? (object)DBNull.Value : datosSAP.NombreDestinatario);
+                        datosSAPCmd.Parameters.AddWithValue("@Descripcion", datosSAP.Descripcion == null ? (object)DBNull.Value : datosSAP.Descripcion);
+                        datosSAPCmd.Parameters.AddWithValue("@Valor", datosSAP.Valor == null ? (object)DBNull.Value : datosSAP.Valor);
+                        datosSAPCmd.Parameters.AddWithValue("@CorreoElectronico", datosSAP.CorreoElectronico == null ? (object)DBNull.Value : datosSAP.CorreoElectronico);
                         // IdEstado is sent without any defaulting, so a line with 0 is stored as
                         // 0.
                         datosSAPCmd.Parameters.AddWithValue("@IdEstado", datosSAP.IdEstado);
                         datosSAPCmd.Parameters.AddWithValue("@Estado", datosSAP.Estado == null ? true : datosSAP.Estado);
                         datosSAPCmd.Parameters.AddWithValue("@FechaRegistro", datosSAP.FechaRegistro == null ? DateTime.Now : datosSAP.FechaRegistro);
                         // The line takes its user from the order, not from the line itself.
-                        datosSAPCmd.Parameters.AddWithValue("@IdUsuarioSistema", ordenDispersion.IdUsuarioSistema == null ? null : ordenDispersion.IdUsuarioSistema);
+                        datosSAPCmd.Parameters.AddWithValue("@IdUsuarioSistema", ordenDispersion.IdUsuarioSistema == null ? (object)DBNull.Value : ordenDispersion.IdUsuarioSistema);
                         datosSAPCmd.Parameters.AddWithValue("@CausalRechazo", datosSAP.CausalRechazo == null ? (object)DBNull.Value : datosSAP.CausalRechazo);
                         datosSAPCmd.Parameters.AddWithValue("@Observacion", datosSAP.Observacion == null ? (object)DBNull.Value : datosSAP.Observacion);
                         datosSAPCmd.Parameters.AddWithValue("@IdConsultaLaft", datosSAP.IdConsultaLaft == null ? (object)DBNull.Value : datosSAP.IdConsultaLaft);
@@ -151,11 +151,11 @@ namespace CashOut.Data
                     ordenDispersion.IdEstado = (new EstadosDataMapper().GetByTipo("Dispersion").Where(x => x.Nombre == "Pendiente").FirstOrDefault()).Id;
                     var orden = new SqlCommand("dbo.PA_UPD_OrdenDispersion", conn, transaction) { CommandType = CommandType.StoredProcedure };
                     orden.Parameters.AddWithValue("@Id", ordenDispersion.Id);
-                    orden.Parameters.AddWithValue("@IdCliente", ordenDispersion.IdCliente == null ? null : ordenDispersion.IdCliente);
+                    orden.Parameters.AddWithValue("@IdCliente", ordenDispersion.IdCliente == null ? (object)DBNull.Value : ordenDispersion.IdCliente);
                     orden.Parameters.AddWithValue("@IdEstado", ordenDispersion.IdEstado);
-                    orden.Parameters.AddWithValue("@Estado", ordenDispersion.Estado == null ? null : ordenDispersion.Estado);
-                    orden.Parameters.AddWithValue("@FechaRegistro", ordenDispersion.FechaRegistro == null ? null : ordenDispersion.FechaRegistro);
-                    orden.Parameters.AddWithValue("@IdUsuarioSistema", ordenDispersion.IdUsuarioSistema == null ? null : ordenDispersion.IdUsuarioSistema);
+                    orden.Parameters.AddWithValue("@Estado", ordenDispersion.Estado == null ? (object)DBNull.Value : ordenDispersion.Estado);
+                    orden.Parameters.AddWithValue("@FechaRegistro", ordenDispersion.FechaRegistro == null ? (object)DBNull.Value : ordenDispersion.FechaRegistro);
+                    orden.Parameters.AddWithValue("@IdUsuarioSistema", ordenDispersion.IdUsuarioSistema == null ? (object)DBNull.Value : ordenDispersion.IdUsuarioSistema);
                     orden.Parameters.AddWithValue("@IdTransaccionMerchant", ordenDispersion.IdTransaccionMerchant == null ? (object)DBNull.Value : ordenDispersion.IdTransaccionMerchant);
                     orden.Parameters.AddWithValue("@notificada_wh", ordenDispersion.notificacion_wh == null ? (object)DBNull.Value : ordenDispersion.notificacion_wh);
                     orden.Parameters.AddWithValue("@Referencia", ordenDispersion.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones.
@@ -190,18 +190,18 @@ namespace CashOut.Data
         public void Update(OrdenDispersionModel item)
         {
             var cnx = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-            SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
             cn.Open();
             // All columns are sent, so this is a full overwrite of the row with the given Id.
             // Unset fields on item overwrite the stored values.
             SqlCommand cmd = new SqlCommand("dbo.PA_UPD_OrdenDispersion", cn) { CommandType = CommandType.StoredProcedure };
             cmd.Parameters.AddWithValue("@Id", item.Id);
-            cmd.Parameters.AddWithValue("@IdCliente", item.IdCliente == null ? null : item.IdCliente);
+            cmd.Parameters.AddWithValue("@IdCliente", item.IdCliente == null ? (object)DBNull.Value : item.IdCliente);
             // IdEstado is sent as given, with no 0-to-10 defaulting as in Create.
             cmd.Parameters.AddWithValue("@IdEstado", item.IdEstado);
-            cmd.Parameters.AddWithValue("@Estado", item.Estado == null ? null : item.Estado);
-            cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro == null ? null : item.FechaRegistro);
-            cmd.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema == null ? null : item.IdUsuarioSistema);
+            cmd.Parameters.AddWithValue("@Estado", item.Estado == null ? (object)DBNull.Value : item.Estado);
+            cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro == null ? (object)DBNull.Value : item.FechaRegistro);
+            cmd.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema == null ? (object)DBNull.Value : item.IdUsuarioSistema);
             cmd.Parameters.AddWithValue("@IdTransaccionMerchant", item.IdTransaccionMerchant == null ? (object)DBNull.Value : item.IdTransaccionMerchant);
             cmd.Parameters.AddWithValue("@notificada_wh", item.notificacion_wh == null ? (object)DBNull.Value : item.notificacion_wh);
             // @0108-Adicional
@@ -214,7 +214,7 @@ namespace CashOut.Data
         public List<OrdenDispersionModel> GetAll()
         {
             var cnx = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-            SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
             cn.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_OrdenDispersionGetAll", cn) { CommandType = CommandType.StoredProcedure };
             SqlDataReader dr = cmd.ExecuteReader();
@@ -244,7 +244,7 @@ namespace CashOut.Data
         public OrdenDispersionModel GetById(int Id)
         {
             var cnx = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-            SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
             cn.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_OrdenDispersionGetById", cn) { CommandType = CommandType.StoredProcedure };
             cmd.Parameters.AddWithValue("@Id", Id);
@@ -274,7 +274,7 @@ namespace CashOut.Data
         public OrdenDispersionModel GetByReferencia(string Referencia, int IdCliente)
         {
             var cnx = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-            SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
             cn.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_OrdenDispersionGetByReferencia", cn) { CommandType = CommandType.StoredProcedure };
             cmd.Parameters.AddWithValue("@Referencia", Referencia);
@@ -306,7 +306,7 @@ namespace CashOut.Data
         public OrdenDispersionModel GetByIdTransaccionMerchant(int IdTransaccionMerchant)
         {
             var cnx = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-            SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
             cn.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_OrdenDispersionGetByIdTransaccionMerchant", cn) { CommandType = CommandType.StoredProcedure };
             cmd.Parameters.AddWithValue("@IdTransaccionMerchant", IdTransaccionMerchant);
@@ -336,7 +336,7 @@ namespace CashOut.Data
         public List<OrdenDispersionModel> GetByClientes(int IdCliente)
         {
             var cnx = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-            SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
             cn.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_OrdenDispersionGetAllByClientes", cn) { CommandType = CommandType.StoredProcedure };
             cmd.Parameters.AddWithValue("@IdCliente", IdCliente);
@@ -367,7 +367,7 @@ namespace CashOut.Data
         public List<OrdenDispersionModel> GetByEstados(int IdEstado)
         {
             var cnx = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-            SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
+            using SqlConnection cn = new SqlConnection(cnx.CadenaConexion);
             cn.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_OrdenDispersionGetAllByEstados", cn) { CommandType = CommandType.StoredProcedure };
             cmd.Parameters.AddWithValue("@IdEstado", IdEstado);

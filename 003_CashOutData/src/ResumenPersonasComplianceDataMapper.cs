@@ -22,7 +22,7 @@ namespace CashOut.Data
         /// </summary>
         public List<ResumenPersonasCompliance> GetResumenPersonas(string NombreCliente = "")
         {
-            SqlConnection con = new SqlConnection(new Conexion(1).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(1).CadenaConexion);
             con.Open();
             string query = "SELECT * FROM VW_SEL_GetResumenPersonas";
             // This test and the one before AddWithValue must stay identical. The parameter has to
@@ -83,7 +83,7 @@ namespace CashOut.Data
         /// </summary>
         public ResumenPersonasCompliance GetResumenPersonaById(int IdPersona)
         {
-            SqlConnection con = new SqlConnection(new Conexion(1).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(1).CadenaConexion);
             con.Open();
             // The id is an int, so its ToString text is digits with an optional minus sign, for
             // example 42 gives "... where ID = 42".
@@ -134,7 +134,7 @@ namespace CashOut.Data
         /// </summary>
         public List<ResumenPersonasCompliance> GetResumenPersonaByQuery(Dictionary<string, string> query)
         {
-            SqlConnection con = new SqlConnection(new Conexion(1).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(1).CadenaConexion);
             con.Open();
             // "1 = 1" lets every filter start with " AND " without special-casing the first one.
             string windQuery = "SELECT * FROM VW_SEL_GetResumenPersonas where 1 = 1 ";

@@ -12,19 +12,19 @@ namespace CashOut.Data
        
         public UsuarioSistemaModel Create(UsuarioSistemaModel item)
         {
-            SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_INS_UsuarioSistema", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
 
-            objSqlCommand.Parameters.AddWithValue("@Nombre", item.Nombre == null ? null : item.Nombre);
-            objSqlCommand.Parameters.AddWithValue("@Username", item.Username == null ? null : item.Username);
-            objSqlCommand.Parameters.AddWithValue("@Password", item.Password == null ? null : item.Password);
+            objSqlCommand.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
+            objSqlCommand.Parameters.AddWithValue("@Username", item.Username == null ? (object)DBNull.Value : item.Username);
+            objSqlCommand.Parameters.AddWithValue("@Password", item.Password == null ? (object)DBNull.Value : item.Password);
             objSqlCommand.Parameters.AddWithValue("@FechaUltimoIngreso", !item.FechaUltimoIngreso.HasValue ? (object)DateTime.Now : item.FechaUltimoIngreso.Value);
             objSqlCommand.Parameters.AddWithValue("@FechaCreacion", !item.FechaCreacion.HasValue ? (object)DateTime.Now : item.FechaCreacion.Value);
-            objSqlCommand.Parameters.AddWithValue("@Estado", item.Estado == null ? null : item.Estado);
+            objSqlCommand.Parameters.AddWithValue("@Estado", item.Estado == null ? (object)DBNull.Value : item.Estado);
             objSqlCommand.Parameters.AddWithValue("@IdCliente", (object)item.IdCliente ?? DBNull.Value);
-            objSqlCommand.Parameters.AddWithValue("@Perfil", item.Perfil == null ? null : item.Perfil);
+            objSqlCommand.Parameters.AddWithValue("@Perfil", item.Perfil == null ? (object)DBNull.Value : item.Perfil);
             SqlDataReader dr = objSqlCommand.ExecuteReader();
             while (dr.Read())
             {
@@ -36,21 +36,21 @@ namespace CashOut.Data
         }
         public void Update(UsuarioSistemaModel item)
         {
-            SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_UPD_UsuarioSistema", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
 
             objSqlCommand.Parameters.AddWithValue("@Id", item.Id);
-            objSqlCommand.Parameters.AddWithValue("@Nombre", item.Nombre == null ? null : item.Nombre);
-            objSqlCommand.Parameters.AddWithValue("@Username", item.Username == null ? null : item.Username);
-            objSqlCommand.Parameters.AddWithValue("@Password", item.Password == null ? null : item.Password);
-            objSqlCommand.Parameters.AddWithValue("@FechaUltimoIngreso", item.FechaUltimoIngreso == null ? null : item.FechaUltimoIngreso);
-            objSqlCommand.Parameters.AddWithValue("@FechaCreacion", item.FechaCreacion == null ? null : item.FechaCreacion);
-            objSqlCommand.Parameters.AddWithValue("@Estado", item.Estado == null ? null : item.Estado);
-            objSqlCommand.Parameters.AddWithValue("@Token", item.TokenSession == null ? null : item.TokenSession);
+            objSqlCommand.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
+            objSqlCommand.Parameters.AddWithValue("@Username", item.Username == null ? (object)DBNull.Value : item.Username);
+            objSqlCommand.Parameters.AddWithValue("@Password", item.Password == null ? (object)DBNull.Value : item.Password);
+            objSqlCommand.Parameters.AddWithValue("@FechaUltimoIngreso", item.FechaUltimoIngreso == null ? (object)DBNull.Value : item.FechaUltimoIngreso);
+            objSqlCommand.Parameters.AddWithValue("@FechaCreacion", item.FechaCreacion == null ? (object)DBNull.Value : item.FechaCreacion);
+            objSqlCommand.Parameters.AddWithValue("@Estado", item.Estado == null ? (object)DBNull.Value : item.Estado);
+            objSqlCommand.Parameters.AddWithValue("@Token", item.TokenSession == null ? (object)DBNull.Value : item.TokenSession);
             objSqlCommand.Parameters.AddWithValue("@IdCliente", item.IdCliente == null ? (object)DBNull.Value : item.IdCliente);
-            objSqlCommand.Parameters.AddWithValue("@Perfil", item.Perfil == null ? null : item.Perfil);
+            objSqlCommand.Parameters.AddWithValue("@Perfil", item.Perfil == null ? (object)DBNull.Value : item.Perfil);
 
             int r = objSqlCommand.ExecuteNonQuery();
             objConnection.Close();
@@ -61,7 +61,7 @@ namespace CashOut.Data
 
         public List<UsuarioSistemaModel> GetAll()
         {
-            SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetAll", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -90,7 +90,7 @@ namespace CashOut.Data
         }
         public List<UsuarioSistemaModel> GetAdmins()
         {
-            SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetAdmins", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -119,7 +119,7 @@ namespace CashOut.Data
         }
         public List<UsuarioSistemaModel> GetByIdCliente(int IdCliente)
         {
-            SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetByIdCliente", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -149,7 +149,7 @@ namespace CashOut.Data
         }
         public UsuarioSistemaModel GetById(int Id)
         {
-            SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetById", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -179,7 +179,7 @@ namespace CashOut.Data
         }
         public UsuarioSistemaModel GetByUsername(string UserName)
         {
-            SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetByUsername", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -210,7 +210,7 @@ namespace CashOut.Data
         }
         public UsuarioSistemaModel GetByUserAndPassWord(string UserName, string PassWord)
         {
-            SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetByUserAndPass", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -242,7 +242,7 @@ namespace CashOut.Data
         }
         public UsuarioSistemaModel GetByToken(string Token)
         {
-            SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetByToken", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
