@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts a private PostgreSQL 15 cluster for CashOut and (re)creates its two databases:
-#   cashout     <- 003_CashOutData/sql/cashout.sql     (tables, PA_* functions, seed rows)
-#   compliance  <- 003_CashOutData/sql/compliance.sql  (VW_SEL_GetResumenPersonas, empty)
+#   cashout     <- CashOut.Data/sql/cashout.sql     (tables, PA_* functions, seed rows)
+#   compliance  <- CashOut.Data/sql/compliance.sql  (VW_SEL_GetResumenPersonas, empty)
 # both owned by role cashout/cashout, reachable on 127.0.0.1:${CASHOUT_PGPORT:-55432} with password
 # auth. Re-running keeps the cluster and drops/recreates the databases, so the seed is fresh.
 # Run as root (initdb/postgres run as the postgres OS user) or as postgres itself.
@@ -10,7 +10,7 @@ set -euo pipefail
 PGBIN=${CASHOUT_PGBIN:-/usr/lib/postgresql/15/bin}
 PGDATA=${CASHOUT_PGDATA:-/tmp/cashout-pg}
 PGPORT=${CASHOUT_PGPORT:-55432}
-SQLDIR="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)/003_CashOutData/sql"
+SQLDIR="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)/CashOut.Data/sql"
 
 as_pg() {
     if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi

@@ -3,7 +3,7 @@
 # PostgreSQL (scripts/db-setup.sh, fresh seed), the SQL Server stand-in on 127.0.0.1:14330, the
 # SMTP stand-in on 127.0.0.1:2525 (messages saved in /tmp/cashout/correo), and the service at
 # http://127.0.0.1:8733/CashOutService.svc/. Logs go to /tmp/cashout/logs. Ports are the ones
-# 002_CashOut/Web.config names.
+# CashOut/Web.config names.
 set -euo pipefail
 cd "$(dirname "${BASH_SOURCE[0]}")/.."
 export MONO_IOMAP=all

@@ -1,4 +1,4 @@
-// Stand-in for IIS: hosts CashOut.CashOutService under Mono's WCF, with 002_CashOut/Web.config as
+// Stand-in for IIS: hosts CashOut.CashOutService under Mono's WCF, with CashOut/Web.config as
 // the service's configuration, at http://127.0.0.1:PORT/CashOutService.svc/. It supplies what IIS
 // and .NET's WCF give the service and Mono's WCF lacks: the IContractBehavior attributes of the
 // contract interface, the operations' ParameterInspectors (BeforeCall/AfterCall), HttpContext.Current
@@ -23,7 +23,7 @@ namespace CashOutHost
     {
         public static int Main(string[] args)
         {
-            string config = Path.GetFullPath(args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_CashOut/Web.config"));
+            string config = Path.GetFullPath(args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../CashOut/Web.config"));
             if (AppDomain.CurrentDomain.SetupInformation.ConfigurationFile != config)
             {
                 // The service reads its settings through ConfigurationManager, so it runs in a domain

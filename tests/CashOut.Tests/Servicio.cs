@@ -26,7 +26,7 @@ namespace CashOut.Tests
         /// <summary>Web.config's appSettings, as the service reads them.</summary>
         public static string Ajuste(string clave)
         {
-            string ruta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_CashOut/Web.config");
+            string ruta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../CashOut/Web.config");
             return XDocument.Load(ruta).Descendants("add").First(e => (string)e.Attribute("key") == clave).Attribute("value").Value;
         }
 

@@ -1,5 +1,5 @@
 -- CashOut database for PostgreSQL 15, standing in for the SQL Server database the data mappers in
--- 003_CashOutData/src call. Every stored procedure "dbo.X" the mappers name is a function "X" here,
+-- CashOut.Data call. Every stored procedure "dbo.X" the mappers name is a function "X" here,
 -- keeping SQL Server's parameter names (with the @) and giving every parameter DEFAULT NULL, so a
 -- parameter the caller leaves out (a C# null) behaves like a procedure default.
 --
