@@ -21,7 +21,7 @@ namespace CashOut.Data
         public BancosModel Create(BancosModel item)
         {
             //Obtenemos la cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             //Abrimos la conexion a la base de datos
@@ -61,7 +61,7 @@ namespace CashOut.Data
         public void Update(BancosModel item)
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             // Update needs item.Id to point at an existing row. The affected-row count from
             // ExecuteNonQuery is not checked, so an Id that matches nothing passes silently.
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion); 
@@ -88,7 +88,7 @@ namespace CashOut.Data
         public List<BancosModel> GetAll()
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
@@ -125,7 +125,7 @@ namespace CashOut.Data
         public BancosModel GetById(int Id)
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
@@ -162,7 +162,7 @@ namespace CashOut.Data
         public BancosModel GetByCodigo(string Codigo)
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();

@@ -18,7 +18,7 @@ namespace CashOut.Data
         /// </summary>
         public ClientesModel Create(ClientesModel item)
         {
-            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_INS_Clientes", con);
             cmd.CommandType = CommandType.StoredProcedure;
@@ -57,7 +57,7 @@ namespace CashOut.Data
         /// </summary>
         public void Update(ClientesModel item)
         {
-            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_UPD_Clientes", con);
             cmd.CommandType = CommandType.StoredProcedure;
@@ -87,7 +87,7 @@ namespace CashOut.Data
         /// </summary>
         public List<ClientesModel> GetAll()
         {
-            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesGetAll", con);
             cmd.CommandType = CommandType.StoredProcedure;
@@ -126,7 +126,7 @@ namespace CashOut.Data
         /// </summary>
         public ClientesModel GetById(int Id)
         {
-            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesGetById", con);
             cmd.CommandType = CommandType.StoredProcedure;
@@ -164,7 +164,7 @@ namespace CashOut.Data
         /// </summary>
         public ClientesModel GetByIdUsuario(int IdUsuario)
         {
-            using SqlConnection con = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection con = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             con.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesGetByIdUsuario", con);
             cmd.CommandType = CommandType.StoredProcedure;

@@ -14,7 +14,7 @@ namespace CashOut.Data
     {
         public ClientesMovimientosModel Create(ClientesMovimientosModel item)
         {
-            Conexion cnn = new Conexion(2);
+            Conexion cnn = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_INS_ClientesMovimientos", connection);
@@ -53,7 +53,7 @@ namespace CashOut.Data
         /// </summary>
         public void Update(ClientesMovimientosModel item)
         {
-            Conexion cnn = new Conexion(2);
+            Conexion cnn = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_UPD_ClientesMovimientos", connection);
@@ -78,7 +78,7 @@ namespace CashOut.Data
         /// </summary>
         public List<ClientesMovimientosModel> GetAll()
         {
-            Conexion cnn = new Conexion(2);
+            Conexion cnn = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetAll", connection);
@@ -111,7 +111,7 @@ namespace CashOut.Data
         /// </summary>
         public ClientesMovimientosModel GetById(int Id)
         {
-            Conexion cnn = new Conexion(2);
+            Conexion cnn = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetById", connection);
@@ -146,7 +146,7 @@ namespace CashOut.Data
         /// </summary>
         public List<ClientesMovimientosModel> GetByClientes(int IdCliente)
         {
-            Conexion cnn = new Conexion(2);
+            Conexion cnn = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetAllByClientes", connection);
@@ -181,7 +181,7 @@ namespace CashOut.Data
         /// </summary>
         public List<ClientesMovimientosModel> GetByClienteAndDates(int IdCliente, DateTime fechaIni, DateTime fechaFin)
         {
-            Conexion cnn = new Conexion(2);
+            Conexion cnn = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection connection = new SqlConnection(cnn.CadenaConexion);
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetByClienteAndDates", connection);

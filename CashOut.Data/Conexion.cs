@@ -37,7 +37,7 @@ namespace CashOut.Data
 
             try
             {
-                if (BD == 2)
+                if (BD == TipoConexiones.DB_CASH_OUT_RENVELIO)
                 {
                     // A missing key makes ToString throw, which the catch below rethrows with only
                     // the message.

@@ -18,7 +18,7 @@ namespace CashOut.Data
         /// </summary>
         public ConsumosOrdenesModel Create(ConsumosOrdenesModel item)
         {
-            Conexion conexion = new Conexion(2);
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
             cn.Open();
 
@@ -53,7 +53,7 @@ namespace CashOut.Data
         /// </summary>
         public void Update(ConsumosOrdenesModel item)
         {
-            Conexion conexion = new Conexion(2);
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
             cn.Open();
 
@@ -73,7 +73,7 @@ namespace CashOut.Data
 
         public List<ConsumosOrdenesModel> GetAll()
         {
-            Conexion conexion = new Conexion(2);
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
@@ -107,7 +107,7 @@ namespace CashOut.Data
         /// </summary>
         public ConsumosOrdenesModel GetById(int ID)
         {
-            Conexion conexion = new Conexion(2);
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
@@ -144,7 +144,7 @@ namespace CashOut.Data
         /// </summary>
         public List<ConsumosOrdenesModel> GetByOrdenDispersion(int IdOrdenDispersion)
         {
-            Conexion conexion = new Conexion(2);
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();

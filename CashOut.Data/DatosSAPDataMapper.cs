@@ -20,7 +20,7 @@ namespace CashOut.Data
 		{
 			// Every method builds its Conexion with the same argument 2, so all of them use the
 			// same connection string.
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_INS_DatosSAP", SqlConnection);
@@ -80,7 +80,7 @@ namespace CashOut.Data
 		/// </summary>
 		public void Update(DatosSAPModel item)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_UPD_DatosSAP", SqlConnection);
@@ -120,7 +120,7 @@ namespace CashOut.Data
 
 		public void Delete(int Id)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_DEL_DatosSAPById", SqlConnection);
@@ -138,7 +138,7 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPModel> GetAll()
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAll", SqlConnection);
@@ -187,7 +187,7 @@ namespace CashOut.Data
 
 		public DatosSAPModel GetById(int Id)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetById", SqlConnection);
@@ -231,7 +231,7 @@ namespace CashOut.Data
 
 		public DatosSAPModel GetByReferencia(string Referencia, int IdCliente)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByReferencia", SqlConnection);
@@ -280,7 +280,7 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPModel> GetByOrdenDispersion(int IdOrdenDispersion)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDispersion", SqlConnection);
@@ -326,7 +326,7 @@ namespace CashOut.Data
         /// </summary>
         public Dictionary<DateTime, int> GetCountDatosSapLastMonth(int IdCliente)
         {
-			Conexion conexion = new Conexion(2);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
 
 			sqlConnection.Open();
@@ -362,7 +362,7 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPModel> GetByOrdenDispersionTipoEstado(int IdOrdenDispersion, bool esFinal)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDispersionTipoEstado", SqlConnection);
@@ -405,7 +405,7 @@ namespace CashOut.Data
 
 		public List<DatosSAPModel> GetByEstados(int IdEstado)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByEstados", SqlConnection);
@@ -447,7 +447,7 @@ namespace CashOut.Data
 
 		public List<DatosSAPModel> GetByDateRange(DateTime? FechaIni = null, DateTime? FechaFin = null)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByDateRange", SqlConnection);
@@ -498,7 +498,7 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPModel> GetByTipoEstado(bool EsFinal, bool EsError, DateTime? FechaIni = null, DateTime? FechaFin = null)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByTypeEstado", SqlConnection);
@@ -543,7 +543,7 @@ namespace CashOut.Data
 
 		public List<DatosSAPModel> GetByOrdenDocumento(int IdOrden, string Documento)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDocumento", SqlConnection);
@@ -595,7 +595,7 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPLargeModel> GetCustomByDatesAndClient(DateTime FechaIni, DateTime FechaFin, int? IdCliente, bool isCliente)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomQuery", SqlConnection);
@@ -659,7 +659,7 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPLargeModel> GetCustomByTypeStatusDatesAndClient(bool EsFinal, bool EsError, DateTime FechaIni, DateTime FechaFin, int? IdCliente)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByTypeStatusAndClient", SqlConnection);
@@ -716,7 +716,7 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPLargeModel> GetCustomByStatus(int IdEstado)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomByStatus", SqlConnection);
@@ -769,7 +769,7 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPLargeModel> GetCustomByStatusCompliance(int IdEstadoCumplimiento)
 		{
-			Conexion Conexion = new Conexion(2);
+			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
 			SqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomByStatusCompliance", SqlConnection);
@@ -835,7 +835,7 @@ namespace CashOut.Data
 				throw new Exception($"La consulta solicita demasiados registros ({total}). Ajusta los filtros.");
 			}
 			// 1️⃣ Definir la conexión
-			Conexion conexion = new Conexion(2);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
 
 			// 2️⃣ Abrir la conexión
@@ -914,7 +914,7 @@ namespace CashOut.Data
 		}
 		private int CountCustomForCompliance(int? IdEstadoCumplimiento, DateTime? FechaIni, DateTime? FechaFin, int? IdCliente, string tipoDocumento, string numDocumento, string Nombres)
 		{
-			Conexion conexion = new Conexion(2);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
 			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
 			sqlConnection.Open();
 			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomForCompliance", sqlConnection);

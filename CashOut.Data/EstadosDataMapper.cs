@@ -16,7 +16,7 @@ namespace CashOut.Data
         {
             // Each call opens its own connection from the shared setting, so calls never share a
             // connection or transaction.
-            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
           
             connection.Open();
             var command = new SqlCommand("dbo.PA_INS_Estados", connection);
@@ -56,7 +56,7 @@ namespace CashOut.Data
         /// </summary>
         public void Update(EstadosModel item)
         {
-            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
    
             connection.Open();
             var command = new SqlCommand("dbo.PA_UPD_Estados", connection);
@@ -84,7 +84,7 @@ namespace CashOut.Data
         /// </summary>
         public List<EstadosModel> GetAll()
         {
-            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
 
             connection.Open();
 
@@ -126,7 +126,7 @@ namespace CashOut.Data
         /// </summary>
         public List<EstadosModel> GetByTipo(string Tipo)
         {
-            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
 
             connection.Open();
 
@@ -165,7 +165,7 @@ namespace CashOut.Data
         /// </summary>
         public EstadosModel GetById(int Id)
         {
-            using SqlConnection connection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection connection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
    
             connection.Open();
    

@@ -19,7 +19,7 @@ namespace CashOut.Data
         public NotificacionesModel Create(NotificacionesModel item)
         {
             //Obtenemos la cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             //Abrimos la conexion a la base de datos
@@ -60,7 +60,7 @@ namespace CashOut.Data
         public void Update(NotificacionesModel item)
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             //Abrimos la conexion a la base de datos
@@ -91,7 +91,7 @@ namespace CashOut.Data
         public List<NotificacionesModel> GetAll()
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
@@ -134,7 +134,7 @@ namespace CashOut.Data
         public NotificacionesModel GetById(long Id)
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
@@ -179,7 +179,7 @@ namespace CashOut.Data
         public List<NotificacionesModel> GetByClientes(int ClientId)
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
@@ -223,7 +223,7 @@ namespace CashOut.Data
         public int GetUnreadCount(int UserId)
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
@@ -256,7 +256,7 @@ namespace CashOut.Data
         public void SetReadById(int Id)
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();
@@ -273,7 +273,7 @@ namespace CashOut.Data
         public void SetReadAllByClient(int Clientid)
         {
             //Obtenemos Cadena de conexion a la base de datos
-            Conexion conexion = new Conexion(2); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
+            Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
             using SqlConnection cn = new SqlConnection(conexion.CadenaConexion);
 
             cn.Open();

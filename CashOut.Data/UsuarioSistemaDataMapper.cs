@@ -12,7 +12,7 @@ namespace CashOut.Data
        
         public UsuarioSistemaModel Create(UsuarioSistemaModel item)
         {
-            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_INS_UsuarioSistema", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -36,7 +36,7 @@ namespace CashOut.Data
         }
         public void Update(UsuarioSistemaModel item)
         {
-            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_UPD_UsuarioSistema", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -61,7 +61,7 @@ namespace CashOut.Data
 
         public List<UsuarioSistemaModel> GetAll()
         {
-            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetAll", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -90,7 +90,7 @@ namespace CashOut.Data
         }
         public List<UsuarioSistemaModel> GetAdmins()
         {
-            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetAdmins", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -119,7 +119,7 @@ namespace CashOut.Data
         }
         public List<UsuarioSistemaModel> GetByIdCliente(int IdCliente)
         {
-            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetByIdCliente", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -149,7 +149,7 @@ namespace CashOut.Data
         }
         public UsuarioSistemaModel GetById(int Id)
         {
-            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetById", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -179,7 +179,7 @@ namespace CashOut.Data
         }
         public UsuarioSistemaModel GetByUsername(string UserName)
         {
-            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetByUsername", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -210,7 +210,7 @@ namespace CashOut.Data
         }
         public UsuarioSistemaModel GetByUserAndPassWord(string UserName, string PassWord)
         {
-            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetByUserAndPass", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
@@ -242,7 +242,7 @@ namespace CashOut.Data
         }
         public UsuarioSistemaModel GetByToken(string Token)
         {
-            using SqlConnection objConnection = new SqlConnection(new Conexion(2).CadenaConexion);
+            using SqlConnection objConnection = new SqlConnection(new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO).CadenaConexion);
             objConnection.Open();
             SqlCommand objSqlCommand = new SqlCommand("dbo.PA_SEL_UsuarioSistemaGetByToken", objConnection);
             objSqlCommand.CommandType = CommandType.StoredProcedure;
