@@ -108,7 +108,7 @@ namespace CashOut.Data
                     Id = (int)reader["Id"],
                     Nombre = reader["Nombre"] == DBNull.Value ? null : (string)reader["Nombre"],
                     Codigo = (string)reader["Codigo"], 
-                    Estado = reader["Estado"] == DBNull.Value ? (bool?)null : (bool?)reader["Estado"],
+                    Estado = reader["Estado"] == DBNull.Value ? null : (bool?)reader["Estado"],
                     FechaRegistro = (DateTime)reader["FechaRegistro"]
                 });
             }
@@ -147,7 +147,7 @@ namespace CashOut.Data
                     Id = (int)reader["Id"],
                     Nombre = reader["Nombre"] == DBNull.Value ? null : (string)reader["Nombre"],
                     Codigo = (string)reader["Codigo"], 
-                    Estado = reader["Estado"] == DBNull.Value ? (bool?)null : (bool?)reader["Estado"],
+                    Estado = reader["Estado"] == DBNull.Value ? null : (bool?)reader["Estado"],
                     FechaRegistro = (DateTime)reader["FechaRegistro"]
                 };
             }
@@ -184,7 +184,7 @@ namespace CashOut.Data
                     Id = (int)reader["Id"],
                     Nombre = reader["Nombre"] == DBNull.Value ? null : (string)reader["Nombre"],
                     Codigo = (string)reader["Codigo"], 
-                    Estado = reader["Estado"] == DBNull.Value ? (bool?)null : (bool?)reader["Estado"],
+                    Estado = reader["Estado"] == DBNull.Value ? null : (bool?)reader["Estado"],
                     FechaRegistro = (DateTime)reader["FechaRegistro"]
                 };
             }

@@ -23,20 +23,20 @@ namespace CashOut.Data
             SqlCommand cmd = new SqlCommand("dbo.PA_INS_Clientes", con);
             cmd.CommandType = CommandType.StoredProcedure;
             // Optional fields left null are sent as DBNull.Value, so the procedure stores SQL NULL.
-            cmd.Parameters.AddWithValue("@Nombre", (object)(item.Nombre == null ? (object)DBNull.Value : item.Nombre));
-            cmd.Parameters.AddWithValue("@Identificacion", (object)(item.Identificacion == null ? (object)DBNull.Value : item.Identificacion));
-            cmd.Parameters.AddWithValue("@Estado", (object)(item.Estado == null ? (object)DBNull.Value : (bool?)item.Estado));
+            cmd.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
+            cmd.Parameters.AddWithValue("@Identificacion", item.Identificacion == null ? (object)DBNull.Value : item.Identificacion);
+            cmd.Parameters.AddWithValue("@Estado", item.Estado == null ? (object)DBNull.Value : item.Estado);
             // A missing registration date is filled with DateTime.Now, the server's local time, so
             // inserts always send a date. Update, by contrast, passes null through.
-            cmd.Parameters.AddWithValue("@FechaRegistro", (object)(item.FechaRegistro == null ? DateTime.Now : item.FechaRegistro));
-            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)(item.IdUsuarioSistema == null ? (object)DBNull.Value : (int?)item.IdUsuarioSistema));
-            cmd.Parameters.AddWithValue("@Apodo", (object)(item.Apodo == null ? (object)DBNull.Value : item.Apodo));
-            cmd.Parameters.AddWithValue("@EmailNotificacion", (object)(item.EmailNotificacion == null ? (object)DBNull.Value : item.EmailNotificacion));
-            cmd.Parameters.AddWithValue("@CelularNotificacion", (object)(item.CelularNotificacion == null ? (object)DBNull.Value : item.CelularNotificacion));
-            cmd.Parameters.AddWithValue("@UrlNotificacion", (object)(item.UrlNotificacion == null ? (object)DBNull.Value : item.UrlNotificacion));
-            cmd.Parameters.AddWithValue("@idMerchant", (object)(item.idMerchant == null ? (object)DBNull.Value : item.idMerchant));
-            cmd.Parameters.AddWithValue("@idTerminal", (object)(item.idTerminal == null ? (object)DBNull.Value : item.idTerminal));
-            cmd.Parameters.AddWithValue("@idForm", (object)(item.idForm == null ? (object)DBNull.Value : item.idForm));
+            cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro == null ? DateTime.Now : item.FechaRegistro);
+            cmd.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema == null ? (object)DBNull.Value : item.IdUsuarioSistema);
+            cmd.Parameters.AddWithValue("@Apodo", item.Apodo == null ? (object)DBNull.Value : item.Apodo);
+            cmd.Parameters.AddWithValue("@EmailNotificacion", item.EmailNotificacion == null ? (object)DBNull.Value : item.EmailNotificacion);
+            cmd.Parameters.AddWithValue("@CelularNotificacion", item.CelularNotificacion == null ? (object)DBNull.Value : item.CelularNotificacion);
+            cmd.Parameters.AddWithValue("@UrlNotificacion", item.UrlNotificacion == null ? (object)DBNull.Value : item.UrlNotificacion);
+            cmd.Parameters.AddWithValue("@idMerchant", item.idMerchant == null ? (object)DBNull.Value : item.idMerchant);
+            cmd.Parameters.AddWithValue("@idTerminal", item.idTerminal == null ? (object)DBNull.Value : item.idTerminal);
+            cmd.Parameters.AddWithValue("@idForm", item.idForm == null ? (object)DBNull.Value : item.idForm);
             // The procedure is read as a result set because it is expected to return the new Id in
             // a column named Id.
             SqlDataReader dr = cmd.ExecuteReader();
@@ -62,21 +62,21 @@ namespace CashOut.Data
             SqlCommand cmd = new SqlCommand("dbo.PA_UPD_Clientes", con);
             cmd.CommandType = CommandType.StoredProcedure;
             // Id is a non-nullable value, so it is always sent.
-            cmd.Parameters.AddWithValue("@Id", (object)(item.Id));
-            cmd.Parameters.AddWithValue("@Nombre", (object)(item.Nombre == null ? (object)DBNull.Value : item.Nombre));
-            cmd.Parameters.AddWithValue("@Identificacion", (object)(item.Identificacion == null ? (object)DBNull.Value : item.Identificacion));
-            cmd.Parameters.AddWithValue("@Estado", (object)(item.Estado == null ? (object)DBNull.Value : (bool?)item.Estado));
+            cmd.Parameters.AddWithValue("@Id", item.Id);
+            cmd.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
+            cmd.Parameters.AddWithValue("@Identificacion", item.Identificacion == null ? (object)DBNull.Value : item.Identificacion);
+            cmd.Parameters.AddWithValue("@Estado", item.Estado == null ? (object)DBNull.Value : item.Estado);
             // Unlike Create, no default date is substituted here, so a null date reaches the
             // procedure as SQL NULL.
-            cmd.Parameters.AddWithValue("@FechaRegistro", (object)(item.FechaRegistro == null ? (object)DBNull.Value : (DateTime?)item.FechaRegistro));
-            cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)(item.IdUsuarioSistema == null ? (object)DBNull.Value : (int?)item.IdUsuarioSistema));
-            cmd.Parameters.AddWithValue("@Apodo", (object)(item.Apodo == null ? (object)DBNull.Value : item.Apodo));
-            cmd.Parameters.AddWithValue("@EmailNotificacion", (object)(item.EmailNotificacion == null ? (object)DBNull.Value : item.EmailNotificacion));
-            cmd.Parameters.AddWithValue("@CelularNotificacion", (object)(item.CelularNotificacion == null ? (object)DBNull.Value : item.CelularNotificacion));
-            cmd.Parameters.AddWithValue("@UrlNotificacion", (object)(item.UrlNotificacion == null ? (object)DBNull.Value : item.UrlNotificacion));
-            cmd.Parameters.AddWithValue("@idMerchant", (object)(item.idMerchant == null ? (object)DBNull.Value : item.idMerchant));
-            cmd.Parameters.AddWithValue("@idTerminal", (object)(item.idTerminal == null ? (object)DBNull.Value : item.idTerminal));
-            cmd.Parameters.AddWithValue("@idForm", (object)(item.idForm == null ? (object)DBNull.Value : item.idForm));
+            cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro == null ? (object)DBNull.Value : item.FechaRegistro);
+            cmd.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema == null ? (object)DBNull.Value : item.IdUsuarioSistema);
+            cmd.Parameters.AddWithValue("@Apodo", item.Apodo == null ? (object)DBNull.Value : item.Apodo);
+            cmd.Parameters.AddWithValue("@EmailNotificacion", item.EmailNotificacion == null ? (object)DBNull.Value : item.EmailNotificacion);
+            cmd.Parameters.AddWithValue("@CelularNotificacion", item.CelularNotificacion == null ? (object)DBNull.Value : item.CelularNotificacion);
+            cmd.Parameters.AddWithValue("@UrlNotificacion", item.UrlNotificacion == null ? (object)DBNull.Value : item.UrlNotificacion);
+            cmd.Parameters.AddWithValue("@idMerchant", item.idMerchant == null ? (object)DBNull.Value : item.idMerchant);
+            cmd.Parameters.AddWithValue("@idTerminal", item.idTerminal == null ? (object)DBNull.Value : item.idTerminal);
+            cmd.Parameters.AddWithValue("@idForm", item.idForm == null ? (object)DBNull.Value : item.idForm);
             cmd.ExecuteNonQuery();
             con.Close();
         }

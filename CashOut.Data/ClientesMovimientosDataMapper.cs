@@ -23,15 +23,15 @@ namespace CashOut.Data
             cmd.Parameters.AddWithValue("@Valor", (object)item.Valor ?? DBNull.Value);
             // A movement date left null is stamped with the local server time, so the row never
             // reaches the procedure without one.
-            cmd.Parameters.AddWithValue("@FechaMovimiento", (DateTime?)(item.FechaMovimiento.HasValue == false ? DateTime.Now : item.FechaMovimiento)); ;
+            cmd.Parameters.AddWithValue("@FechaMovimiento", item.FechaMovimiento.HasValue == false ? DateTime.Now : item.FechaMovimiento);
             cmd.Parameters.AddWithValue("@Estado", (object)item.Estado ?? DBNull.Value);
             // Same defaulting as the movement date, so a new row gets the registration time from
             // this machine's clock.
-            cmd.Parameters.AddWithValue("@FechaRegistro", (DateTime?)(item.FechaRegistro.HasValue == false ? DateTime.Now : item.FechaRegistro));
+            cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro.HasValue == false ? DateTime.Now : item.FechaRegistro);
             cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema ?? DBNull.Value);
             // A null remark is sent as an empty string, so created rows never store a null remark
             // from here.
-            cmd.Parameters.AddWithValue("@Observacion", (string)item.Observacion ?? "");
+            cmd.Parameters.AddWithValue("@Observacion", item.Observacion ?? "");
 
             SqlDataReader Con;
             Con = cmd.ExecuteReader();
@@ -66,7 +66,7 @@ namespace CashOut.Data
             cmd.Parameters.AddWithValue("@Estado", (object)item.Estado ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@FechaRegistro", (object)item.FechaRegistro ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema ?? DBNull.Value);
-            cmd.Parameters.AddWithValue("@Observacion", (string)item.Observacion ?? "");
+            cmd.Parameters.AddWithValue("@Observacion", item.Observacion ?? "");
 
             cmd.ExecuteNonQuery();
             connection.Close();

@@ -47,15 +47,15 @@ namespace CashOut.Data
 			sqlCommand.Parameters.AddWithValue("@Estado", (object)item.Estado ?? DBNull.Value);
 			sqlCommand.Parameters.AddWithValue("@FechaRegistro", (object)item.FechaRegistro ?? DBNull.Value);
 			sqlCommand.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema ?? DBNull.Value);
-			sqlCommand.Parameters.AddWithValue("@CausalRechazo", (object)((item.CausalRechazo == null) ? ((object)DBNull.Value) : ((object)item.CausalRechazo)));
-			sqlCommand.Parameters.AddWithValue("@Observacion", (object)((item.Observacion == null) ? ((object)DBNull.Value) : ((object)item.Observacion)));
+			sqlCommand.Parameters.AddWithValue("@CausalRechazo", (item.CausalRechazo == null) ? (object)DBNull.Value : item.CausalRechazo);
+			sqlCommand.Parameters.AddWithValue("@Observacion", (item.Observacion == null) ? (object)DBNull.Value : item.Observacion);
 			// Boxing an empty int? yields null, so the ?? replaces it with DBNull.Value and the
 			// column gets SQL NULL. A set value goes out as a boxed int. @IdEstadoCumplimiento
 			// below works the same way.
-			sqlCommand.Parameters.AddWithValue("@IdConsultaLaft", (object)item.IdConsultaLaft ?? ((object)DBNull.Value));
-			sqlCommand.Parameters.AddWithValue("@Referencia", (object)((item.Referencia == null) ? ((object)DBNull.Value) : ((object)item.Referencia)));
-			sqlCommand.Parameters.AddWithValue("@IdEstadoCumplimiento", (object)item.IdEstadoCumplimiento ?? ((object)DBNull.Value));
-			sqlCommand.Parameters.AddWithValue("@DocTipoReceptor", (object)((item.DocTipoReceptor == null) ? ((object)DBNull.Value) : ((object)item.DocTipoReceptor)));
+			sqlCommand.Parameters.AddWithValue("@IdConsultaLaft", (object)item.IdConsultaLaft ?? DBNull.Value);
+			sqlCommand.Parameters.AddWithValue("@Referencia", (item.Referencia == null) ? (object)DBNull.Value : item.Referencia);
+			sqlCommand.Parameters.AddWithValue("@IdEstadoCumplimiento", (object)item.IdEstadoCumplimiento ?? DBNull.Value);
+			sqlCommand.Parameters.AddWithValue("@DocTipoReceptor", (item.DocTipoReceptor == null) ? (object)DBNull.Value : item.DocTipoReceptor);
 			// ExecuteReader is used rather than ExecuteNonQuery because the new Id comes back as a
 			// result row.
 			SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
@@ -103,15 +103,15 @@ namespace CashOut.Data
 			sqlCommand.Parameters.AddWithValue("@Estado", (object)item.Estado ?? DBNull.Value);
 			sqlCommand.Parameters.AddWithValue("@FechaRegistro", (object)item.FechaRegistro ?? DBNull.Value);
 			sqlCommand.Parameters.AddWithValue("@IdUsuarioSistema", (object)item.IdUsuarioSistema ?? DBNull.Value);
-			sqlCommand.Parameters.AddWithValue("@CausalRechazo", (object)((item.CausalRechazo == null) ? ((object)DBNull.Value) : ((object)item.CausalRechazo)));
-			sqlCommand.Parameters.AddWithValue("@Observacion", (object)((item.Observacion == null) ? ((object)DBNull.Value) : ((object)item.Observacion)));
-			sqlCommand.Parameters.AddWithValue("@IdConsultaLaft", (object)item.IdConsultaLaft ?? ((object)DBNull.Value));
-			sqlCommand.Parameters.AddWithValue("@Referencia", (object)((item.Referencia == null) ? ((object)DBNull.Value) : ((object)item.Referencia)));
-			sqlCommand.Parameters.AddWithValue("@IdEstadoCumplimiento", (object)item.IdEstadoCumplimiento ?? ((object)DBNull.Value));
-			sqlCommand.Parameters.AddWithValue("@DocTipoReceptor", (object)((item.DocTipoReceptor == null) ? ((object)DBNull.Value) : ((object)item.DocTipoReceptor)));
+			sqlCommand.Parameters.AddWithValue("@CausalRechazo", (item.CausalRechazo == null) ? (object)DBNull.Value : item.CausalRechazo);
+			sqlCommand.Parameters.AddWithValue("@Observacion", (item.Observacion == null) ? (object)DBNull.Value : item.Observacion);
+			sqlCommand.Parameters.AddWithValue("@IdConsultaLaft", (object)item.IdConsultaLaft ?? DBNull.Value);
+			sqlCommand.Parameters.AddWithValue("@Referencia", (item.Referencia == null) ? (object)DBNull.Value : item.Referencia);
+			sqlCommand.Parameters.AddWithValue("@IdEstadoCumplimiento", (object)item.IdEstadoCumplimiento ?? DBNull.Value);
+			sqlCommand.Parameters.AddWithValue("@DocTipoReceptor", (item.DocTipoReceptor == null) ? (object)DBNull.Value : item.DocTipoReceptor);
 			// CausalInternaRechazo is sent only by Update. Create never passes it, so a new record
 			// gets whatever the insert procedure assigns.
-			sqlCommand.Parameters.AddWithValue("@CausalInternaRechazo", (object)((item.CausalInternaRechazo == null) ? ((object)DBNull.Value) : ((object)item.CausalInternaRechazo)));
+			sqlCommand.Parameters.AddWithValue("@CausalInternaRechazo", (item.CausalInternaRechazo == null) ? (object)DBNull.Value : item.CausalInternaRechazo);
 			// The affected-row count is discarded, so an Id that matches no record completes
 			// without error.
 			sqlCommand.ExecuteNonQuery();
@@ -305,9 +305,9 @@ namespace CashOut.Data
 					Valor = ((sqlDataReader["Valor"] == DBNull.Value) ? null : ((string)sqlDataReader["Valor"])),
 					CorreoElectronico = ((sqlDataReader["CorreoElectronico"] == DBNull.Value) ? null : ((string)sqlDataReader["CorreoElectronico"])),
 					IdEstado = (int)sqlDataReader["IdEstado"],
-					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : new bool?((bool)sqlDataReader["Estado"])),
-					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : new DateTime?((DateTime)sqlDataReader["FechaRegistro"])),
-					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : new int?((int)sqlDataReader["IdUsuarioSistema"])),
+					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : (bool?)sqlDataReader["Estado"]),
+					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : (DateTime?)sqlDataReader["FechaRegistro"]),
+					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : (int?)sqlDataReader["IdUsuarioSistema"]),
 					CausalRechazo = ((sqlDataReader["CausalRechazo"] == DBNull.Value) ? null : ((string)sqlDataReader["CausalRechazo"])),
 					Observacion = ((sqlDataReader["Observacion"] == DBNull.Value) ? null : ((string)sqlDataReader["Observacion"])),
 					IdConsultaLaft = ((sqlDataReader["IdConsultaLaft"] == DBNull.Value) ? null : (int?)sqlDataReader["IdConsultaLaft"]),
@@ -388,9 +388,9 @@ namespace CashOut.Data
 					Valor = ((sqlDataReader["Valor"] == DBNull.Value) ? null : ((string)sqlDataReader["Valor"])),
 					CorreoElectronico = ((sqlDataReader["CorreoElectronico"] == DBNull.Value) ? null : ((string)sqlDataReader["CorreoElectronico"])),
 					IdEstado = (int)sqlDataReader["IdEstado"],
-					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : new bool?((bool)sqlDataReader["Estado"])),
-					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : new DateTime?((DateTime)sqlDataReader["FechaRegistro"])),
-					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : new int?((int)sqlDataReader["IdUsuarioSistema"])),
+					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : (bool?)sqlDataReader["Estado"]),
+					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : (DateTime?)sqlDataReader["FechaRegistro"]),
+					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : (int?)sqlDataReader["IdUsuarioSistema"]),
 					CausalRechazo = ((sqlDataReader["CausalRechazo"] == DBNull.Value) ? null : ((string)sqlDataReader["CausalRechazo"])),
 					Observacion = ((sqlDataReader["Observacion"] == DBNull.Value) ? null : ((string)sqlDataReader["Observacion"])),
 					IdConsultaLaft = ((sqlDataReader["IdConsultaLaft"] == DBNull.Value) ? null : (int?)sqlDataReader["IdConsultaLaft"]),
@@ -430,9 +430,9 @@ namespace CashOut.Data
 					Valor = ((sqlDataReader["Valor"] == DBNull.Value) ? null : ((string)sqlDataReader["Valor"])),
 					CorreoElectronico = ((sqlDataReader["CorreoElectronico"] == DBNull.Value) ? null : ((string)sqlDataReader["CorreoElectronico"])),
 					IdEstado = (int)sqlDataReader["IdEstado"],
-					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : new bool?((bool)sqlDataReader["Estado"])),
-					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : new DateTime?((DateTime)sqlDataReader["FechaRegistro"])),
-					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : new int?((int)sqlDataReader["IdUsuarioSistema"])),
+					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : (bool?)sqlDataReader["Estado"]),
+					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : (DateTime?)sqlDataReader["FechaRegistro"]),
+					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : (int?)sqlDataReader["IdUsuarioSistema"]),
 					CausalRechazo = ((sqlDataReader["CausalRechazo"] == DBNull.Value) ? null : ((string)sqlDataReader["CausalRechazo"])),
 					Observacion = ((sqlDataReader["Observacion"] == DBNull.Value) ? null : ((string)sqlDataReader["Observacion"])),
 					IdConsultaLaft = ((sqlDataReader["IdConsultaLaft"] == DBNull.Value) ? null : (int?)sqlDataReader["IdConsultaLaft"]),
@@ -477,9 +477,9 @@ namespace CashOut.Data
 					Valor = ((sqlDataReader["Valor"] == DBNull.Value) ? null : ((string)sqlDataReader["Valor"])),
 					CorreoElectronico = ((sqlDataReader["CorreoElectronico"] == DBNull.Value) ? null : ((string)sqlDataReader["CorreoElectronico"])),
 					IdEstado = (int)sqlDataReader["IdEstado"],
-					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : new bool?((bool)sqlDataReader["Estado"])),
-					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : new DateTime?((DateTime)sqlDataReader["FechaRegistro"])),
-					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : new int?((int)sqlDataReader["IdUsuarioSistema"])),
+					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : (bool?)sqlDataReader["Estado"]),
+					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : (DateTime?)sqlDataReader["FechaRegistro"]),
+					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : (int?)sqlDataReader["IdUsuarioSistema"]),
 					CausalRechazo = ((sqlDataReader["CausalRechazo"] == DBNull.Value) ? null : ((string)sqlDataReader["CausalRechazo"])),
 					Observacion = ((sqlDataReader["Observacion"] == DBNull.Value) ? null : ((string)sqlDataReader["Observacion"])),
 					IdConsultaLaft = ((sqlDataReader["IdConsultaLaft"] == DBNull.Value) ? null : (int?)sqlDataReader["IdConsultaLaft"]),
@@ -526,9 +526,9 @@ namespace CashOut.Data
 					Valor = ((sqlDataReader["Valor"] == DBNull.Value) ? null : ((string)sqlDataReader["Valor"])),
 					CorreoElectronico = ((sqlDataReader["CorreoElectronico"] == DBNull.Value) ? null : ((string)sqlDataReader["CorreoElectronico"])),
 					IdEstado = (int)sqlDataReader["IdEstado"],
-					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : new bool?((bool)sqlDataReader["Estado"])),
-					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : new DateTime?((DateTime)sqlDataReader["FechaRegistro"])),
-					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : new int?((int)sqlDataReader["IdUsuarioSistema"])),
+					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : (bool?)sqlDataReader["Estado"]),
+					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : (DateTime?)sqlDataReader["FechaRegistro"]),
+					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : (int?)sqlDataReader["IdUsuarioSistema"]),
 					CausalRechazo = ((sqlDataReader["CausalRechazo"] == DBNull.Value) ? null : ((string)sqlDataReader["CausalRechazo"])),
 					Observacion = ((sqlDataReader["Observacion"] == DBNull.Value) ? null : ((string)sqlDataReader["Observacion"])),
 					IdConsultaLaft = ((sqlDataReader["IdConsultaLaft"] == DBNull.Value) ? null : (int?)sqlDataReader["IdConsultaLaft"]),
@@ -573,9 +573,9 @@ namespace CashOut.Data
 					Valor = ((sqlDataReader["Valor"] == DBNull.Value) ? null : ((string)sqlDataReader["Valor"])),
 					CorreoElectronico = ((sqlDataReader["CorreoElectronico"] == DBNull.Value) ? null : ((string)sqlDataReader["CorreoElectronico"])),
 					IdEstado = (int)sqlDataReader["IdEstado"],
-					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : new bool?((bool)sqlDataReader["Estado"])),
-					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : new DateTime?((DateTime)sqlDataReader["FechaRegistro"])),
-					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : new int?((int)sqlDataReader["IdUsuarioSistema"])),
+					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : (bool?)sqlDataReader["Estado"]),
+					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : (DateTime?)sqlDataReader["FechaRegistro"]),
+					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : (int?)sqlDataReader["IdUsuarioSistema"]),
 					CausalRechazo = ((sqlDataReader["CausalRechazo"] == DBNull.Value) ? null : ((string)sqlDataReader["CausalRechazo"])),
 					Observacion = ((sqlDataReader["Observacion"] == DBNull.Value) ? null : ((string)sqlDataReader["Observacion"])),
 					IdConsultaLaft = ((sqlDataReader["IdConsultaLaft"] == DBNull.Value) ? null : (int?)sqlDataReader["IdConsultaLaft"]),
@@ -608,7 +608,7 @@ namespace CashOut.Data
 			// the procedure receives SQL NULL. A plain null would instead leave the parameter
 			// unset. isCliente is a non-nullable bool, so @IsClient always carries a bit value.
 			sqlCommand.Parameters.AddWithValue("@IdCliente", (object)IdCliente ?? DBNull.Value);
-			sqlCommand.Parameters.AddWithValue("@IsClient ", (object)isCliente ?? DBNull.Value);
+			sqlCommand.Parameters.AddWithValue("@IsClient ", isCliente);
 			SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
 			List<DatosSAPLargeModel> list = new List<DatosSAPLargeModel>();
 			while (sqlDataReader.Read())
@@ -631,9 +631,9 @@ namespace CashOut.Data
 					Valor = ((sqlDataReader["Valor"] == DBNull.Value) ? null : ((string)sqlDataReader["Valor"])),
 					CorreoElectronico = ((sqlDataReader["CorreoElectronico"] == DBNull.Value) ? null : ((string)sqlDataReader["CorreoElectronico"])),
 					IdEstado = (int)sqlDataReader["IdEstado"],
-					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : new bool?((bool)sqlDataReader["Estado"])),
-					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : new DateTime?((DateTime)sqlDataReader["FechaRegistro"])),
-					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : new int?((int)sqlDataReader["IdUsuarioSistema"])),
+					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : (bool?)sqlDataReader["Estado"]),
+					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : (DateTime?)sqlDataReader["FechaRegistro"]),
+					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : (int?)sqlDataReader["IdUsuarioSistema"]),
 					CausalRechazo = ((sqlDataReader["CausalRechazo"] == DBNull.Value) ? null : ((string)sqlDataReader["CausalRechazo"])),
 					Observacion = ((sqlDataReader["Observacion"] == DBNull.Value) ? null : ((string)sqlDataReader["Observacion"])),
 					IdConsultaLaft = ((sqlDataReader["IdConsultaLaft"] == DBNull.Value) ? null : (int?)sqlDataReader["IdConsultaLaft"]),
@@ -688,9 +688,9 @@ namespace CashOut.Data
 					Valor = ((sqlDataReader["Valor"] == DBNull.Value) ? null : ((string)sqlDataReader["Valor"])),
 					CorreoElectronico = ((sqlDataReader["CorreoElectronico"] == DBNull.Value) ? null : ((string)sqlDataReader["CorreoElectronico"])),
 					IdEstado = (int)sqlDataReader["IdEstado"],
-					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : new bool?((bool)sqlDataReader["Estado"])),
-					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : new DateTime?((DateTime)sqlDataReader["FechaRegistro"])),
-					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : new int?((int)sqlDataReader["IdUsuarioSistema"])),
+					Estado = ((sqlDataReader["Estado"] == DBNull.Value) ? null : (bool?)sqlDataReader["Estado"]),
+					FechaRegistro = ((sqlDataReader["FechaRegistro"] == DBNull.Value) ? null : (DateTime?)sqlDataReader["FechaRegistro"]),
+					IdUsuarioSistema = ((sqlDataReader["IdUsuarioSistema"] == DBNull.Value) ? null : (int?)sqlDataReader["IdUsuarioSistema"]),
 					CausalRechazo = ((sqlDataReader["CausalRechazo"] == DBNull.Value) ? null : ((string)sqlDataReader["CausalRechazo"])),
 					Observacion = ((sqlDataReader["Observacion"] == DBNull.Value) ? null : ((string)sqlDataReader["Observacion"])),
 					IdConsultaLaft = ((sqlDataReader["IdConsultaLaft"] == DBNull.Value) ? null : (int?)sqlDataReader["IdConsultaLaft"]),

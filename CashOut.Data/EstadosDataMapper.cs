@@ -28,10 +28,8 @@ namespace CashOut.Data
             command.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro.HasValue ? (object)item.FechaRegistro.Value : DBNull.Value);
             command.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema.HasValue ? (object)item.IdUsuarioSistema.Value : DBNull.Value);
             command.Parameters.AddWithValue("@clase", item.clase == null ? (object)DBNull.Value : item.clase);
-            // Boxing first lets a null flag be sent as DBNull.Value. A set flag is sent as its
-            // boolean value.
-            command.Parameters.AddWithValue("@EsFinal", (object)item.EsFinal ?? DBNull.Value);
-            command.Parameters.AddWithValue("@EsError", (object)item.EsError ?? DBNull.Value);
+            command.Parameters.AddWithValue("@EsFinal", item.EsFinal);
+            command.Parameters.AddWithValue("@EsError", item.EsError);
  
             var result = command.ExecuteReader();
   
@@ -70,8 +68,8 @@ namespace CashOut.Data
             command.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro.HasValue ? (object)item.FechaRegistro.Value : DBNull.Value);
             command.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema.HasValue ? (object)item.IdUsuarioSistema.Value : DBNull.Value);
             command.Parameters.AddWithValue("@clase", item.clase == null ? (object)DBNull.Value : item.clase);
-            command.Parameters.AddWithValue("@EsFinal", (object)item.EsFinal ?? DBNull.Value);
-            command.Parameters.AddWithValue("@EsError", (object)item.EsError ?? DBNull.Value);
+            command.Parameters.AddWithValue("@EsFinal", item.EsFinal);
+            command.Parameters.AddWithValue("@EsError", item.EsError);
 
             command.ExecuteNonQuery();
        

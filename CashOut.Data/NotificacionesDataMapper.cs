@@ -119,7 +119,7 @@ namespace CashOut.Data
                     IsRead = (bool)reader["IsRead"],
                     IsDeleted = (bool)reader["IsDeleted"],
                     CreatedAt = (DateTime)reader["CreatedAt"],
-                    ReadAt = reader["ReadAt"] == DBNull.Value ? (DateTime?)null : (DateTime?)reader["ReadAt"],
+                    ReadAt = reader["ReadAt"] == DBNull.Value ? null : (DateTime?)reader["ReadAt"],
                     Priority = (int)reader["Priority"]
                 });
             }
@@ -163,7 +163,7 @@ namespace CashOut.Data
                     IsRead = (bool)reader["IsRead"],
                     IsDeleted = (bool)reader["IsDeleted"],
                     CreatedAt = (DateTime)reader["CreatedAt"],
-                    ReadAt = reader["ReadAt"] == DBNull.Value ? (DateTime?)null : (DateTime?)reader["ReadAt"],
+                    ReadAt = reader["ReadAt"] == DBNull.Value ? null : (DateTime?)reader["ReadAt"],
                     Priority = (int)reader["Priority"]
                 };
             }
@@ -207,7 +207,7 @@ namespace CashOut.Data
                     IsRead = (bool)reader["IsRead"],
                     IsDeleted = (bool)reader["IsDeleted"],
                     CreatedAt = (DateTime)reader["CreatedAt"],
-                    ReadAt = reader["ReadAt"] == DBNull.Value ? (DateTime?)null : (DateTime?)reader["ReadAt"],
+                    ReadAt = reader["ReadAt"] == DBNull.Value ? null : (DateTime?)reader["ReadAt"],
                     Priority = (int)reader["Priority"]
                 });
             }

@@ -35,7 +35,7 @@ namespace CashOut.Data
             // A null user falls back to user Id 1.
             cmd.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema == null ? 1 : item.IdUsuarioSistema);
             cmd.Parameters.AddWithValue("@IdTransaccionMerchant", item.IdTransaccionMerchant == null ? (object)DBNull.Value : item.IdTransaccionMerchant);
-            cmd.Parameters.AddWithValue("@notificada_wh", item.notificacion_wh == null ? (object)DBNull.Value : item.notificacion_wh);
+            cmd.Parameters.AddWithValue("@notificada_wh", item.notificacion_wh);
             // @0108 Insercion de Referencia
             cmd.Parameters.AddWithValue("@Referencia", item.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones.
             // The procedure returns the new Id as a result row. If several rows come back, the
@@ -76,7 +76,7 @@ namespace CashOut.Data
                 cmd.Parameters.AddWithValue("@FechaRegistro", ordenDispersion.FechaRegistro == null ? DateTime.Now : ordenDispersion.FechaRegistro);
                 cmd.Parameters.AddWithValue("@IdUsuarioSistema", ordenDispersion.IdUsuarioSistema == null ? 1 : ordenDispersion.IdUsuarioSistema);
                 cmd.Parameters.AddWithValue("@IdTransaccionMerchant", ordenDispersion.IdTransaccionMerchant == null ? (object)DBNull.Value : ordenDispersion.IdTransaccionMerchant);
-                cmd.Parameters.AddWithValue("@notificada_wh", ordenDispersion.notificacion_wh == null ? (object)DBNull.Value : ordenDispersion.notificacion_wh);
+                cmd.Parameters.AddWithValue("@notificada_wh", ordenDispersion.notificacion_wh);
                 cmd.Parameters.AddWithValue("@Referencia", ordenDispersion.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones. @0108.0
                 SqlDataReader reader = cmd.ExecuteReader();
                 // The insert is expected to return one row with the new Id. If it returns no row,
@@ -157,7 +157,7 @@ namespace CashOut.Data
                     orden.Parameters.AddWithValue("@FechaRegistro", ordenDispersion.FechaRegistro == null ? (object)DBNull.Value : ordenDispersion.FechaRegistro);
                     orden.Parameters.AddWithValue("@IdUsuarioSistema", ordenDispersion.IdUsuarioSistema == null ? (object)DBNull.Value : ordenDispersion.IdUsuarioSistema);
                     orden.Parameters.AddWithValue("@IdTransaccionMerchant", ordenDispersion.IdTransaccionMerchant == null ? (object)DBNull.Value : ordenDispersion.IdTransaccionMerchant);
-                    orden.Parameters.AddWithValue("@notificada_wh", ordenDispersion.notificacion_wh == null ? (object)DBNull.Value : ordenDispersion.notificacion_wh);
+                    orden.Parameters.AddWithValue("@notificada_wh", ordenDispersion.notificacion_wh);
                     orden.Parameters.AddWithValue("@Referencia", ordenDispersion.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones.
                     orden.ExecuteNonQuery();
                 
@@ -203,7 +203,7 @@ namespace CashOut.Data
             cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro == null ? (object)DBNull.Value : item.FechaRegistro);
             cmd.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema == null ? (object)DBNull.Value : item.IdUsuarioSistema);
             cmd.Parameters.AddWithValue("@IdTransaccionMerchant", item.IdTransaccionMerchant == null ? (object)DBNull.Value : item.IdTransaccionMerchant);
-            cmd.Parameters.AddWithValue("@notificada_wh", item.notificacion_wh == null ? (object)DBNull.Value : item.notificacion_wh);
+            cmd.Parameters.AddWithValue("@notificada_wh", item.notificacion_wh);
             // @0108-Adicional
             cmd.Parameters.AddWithValue("@Referencia", item.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones.
             // No error is raised when no row has this Id, at least from this side.

@@ -20,8 +20,8 @@ namespace CashOut.Data
             objSqlCommand.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
             objSqlCommand.Parameters.AddWithValue("@Username", item.Username == null ? (object)DBNull.Value : item.Username);
             objSqlCommand.Parameters.AddWithValue("@Password", item.Password == null ? (object)DBNull.Value : item.Password);
-            objSqlCommand.Parameters.AddWithValue("@FechaUltimoIngreso", !item.FechaUltimoIngreso.HasValue ? (object)DateTime.Now : item.FechaUltimoIngreso.Value);
-            objSqlCommand.Parameters.AddWithValue("@FechaCreacion", !item.FechaCreacion.HasValue ? (object)DateTime.Now : item.FechaCreacion.Value);
+            objSqlCommand.Parameters.AddWithValue("@FechaUltimoIngreso", !item.FechaUltimoIngreso.HasValue ? DateTime.Now : item.FechaUltimoIngreso.Value);
+            objSqlCommand.Parameters.AddWithValue("@FechaCreacion", !item.FechaCreacion.HasValue ? DateTime.Now : item.FechaCreacion.Value);
             objSqlCommand.Parameters.AddWithValue("@Estado", item.Estado == null ? (object)DBNull.Value : item.Estado);
             objSqlCommand.Parameters.AddWithValue("@IdCliente", (object)item.IdCliente ?? DBNull.Value);
             objSqlCommand.Parameters.AddWithValue("@Perfil", item.Perfil == null ? (object)DBNull.Value : item.Perfil);
@@ -52,7 +52,7 @@ namespace CashOut.Data
             objSqlCommand.Parameters.AddWithValue("@IdCliente", item.IdCliente == null ? (object)DBNull.Value : item.IdCliente);
             objSqlCommand.Parameters.AddWithValue("@Perfil", item.Perfil == null ? (object)DBNull.Value : item.Perfil);
 
-            int r = objSqlCommand.ExecuteNonQuery();
+            objSqlCommand.ExecuteNonQuery();
             objConnection.Close();
             
         }
