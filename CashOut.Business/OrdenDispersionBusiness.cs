@@ -25,7 +25,7 @@ namespace CashOut.Business
         /// Creates an order with its payments. A repeated order reference for the same client is
         /// idempotent: the stored order and its payments come back and nothing is written.
         /// </summary>
-        public OrdenDispersionExtent CreateWhitCash(OrdenDispersionExtent ordenExtend, UsuarioSistemaModel user)
+        public OrdenDispersionExtent CreateWithCash(OrdenDispersionExtent ordenExtend, UsuarioSistemaModel user)
             {
             OrdenDispersionDataMapper ordenDispersionDataMapper = new OrdenDispersionDataMapper();
             DatosSAPDataMapper datosSAPDataMapper = new DatosSAPDataMapper();
@@ -90,7 +90,7 @@ namespace CashOut.Business
                                          new ExceptionInfo("003", "Las referencias " + string.Join(",",ReferenciaInvalidas) + " ya se encuentran ingresadas. Por favor validar"),
                                          System.Net.HttpStatusCode.BadRequest);
                         }
-                    return ordenDispersionDataMapper.CreateWhitCash(ordenExtend, user);
+                    return ordenDispersionDataMapper.CreateWithCash(ordenExtend, user);
                     }
                 }
             catch (WebFaultException<ExceptionInfo> ex)
@@ -100,7 +100,7 @@ namespace CashOut.Business
                 }
             catch (Exception ex)
                 {
-                Logger.Log("OrdenDispersionBusiness", "CreateWhitCash", ex.Message);
+                Logger.Log("OrdenDispersionBusiness", "CreateWithCash", ex.Message);
                 throw new WebFaultException<ExceptionInfo>(
                   new ExceptionInfo("001", ex.Message), System.Net.HttpStatusCode.InternalServerError);
 

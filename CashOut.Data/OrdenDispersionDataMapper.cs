@@ -9,7 +9,7 @@ namespace CashOut.Data
 {
     /// <summary>
     /// Each method opens its own connection from the DB_CASH_OUT_RENVELIO connection string and
-    /// runs one or more stored procedures on it. Only CreateWhitCash groups its work in a
+    /// runs one or more stored procedures on it. Only CreateWithCash groups its work in a
     /// transaction.
     /// </summary>
     public class OrdenDispersionDataMapper
@@ -53,8 +53,8 @@ namespace CashOut.Data
             return GetById(item.Id);
         }
 
-        //@0108.1 Método para crear una orden de dispersión WhitCash ( validar estándar por acogida o desacogida )
-        public OrdenDispersionExtent CreateWhitCash(OrdenDispersionExtent ordenDispersion, UsuarioSistemaModel user)
+        //@0108.1 Método para crear una orden de dispersión WithCash ( validar estándar por acogida o desacogida )
+        public OrdenDispersionExtent CreateWithCash(OrdenDispersionExtent ordenDispersion, UsuarioSistemaModel user)
         {
             SqlConnection conn = null;
             SqlTransaction transaction = null;

@@ -462,7 +462,7 @@ namespace CashOut
             ordenDispersion.IdEstado = estadosBusiness.GetByTipo("Dispersion").Where(x => x.Nombre == "Abierta").FirstOrDefault().Id;
             ordenDispersion.FechaRegistro = DateTime.Now;
             ordenDispersion.Estado = true;
-            return new OrdenDispersionBusiness().CreateWhitCash(ordenDispersion, UserLogResp);
+            return new OrdenDispersionBusiness().CreateWithCash(ordenDispersion, UserLogResp);
         }
 
         public void UpdateOrdenDispersion(OrdenDispersionModel ordenDispersion)
