@@ -14,7 +14,6 @@ namespace CashOut.Data
     /// </summary>
     public class OrdenDispersionDataMapper
     {
-        // HU-CTA-001.0 @0108 Integración de proyectos CashOut - Webhook y Core (size: M)
         // Agrega la Referencia de la orden. 
         public OrdenDispersionModel Create(OrdenDispersionModel item)
         {
@@ -36,7 +35,7 @@ namespace CashOut.Data
             cmd.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema == null ? 1 : item.IdUsuarioSistema);
             cmd.Parameters.AddWithValue("@IdTransaccionMerchant", item.IdTransaccionMerchant == null ? (object)DBNull.Value : item.IdTransaccionMerchant);
             cmd.Parameters.AddWithValue("@notificada_wh", item.notificacion_wh);
-            // @0108 Insercion de Referencia
+            // Insercion de Referencia
             cmd.Parameters.AddWithValue("@Referencia", item.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones.
             // The procedure returns the new Id as a result row. If several rows come back, the
             // last one wins. If none comes back, item.Id keeps whatever value it had before.
@@ -53,7 +52,7 @@ namespace CashOut.Data
             return GetById(item.Id);
         }
 
-        //@0108.1 Método para crear una orden de dispersión WithCash ( validar estándar por acogida o desacogida )
+        //Método para crear una orden de dispersión WithCash ( validar estándar por acogida o desacogida )
         public OrdenDispersionExtent CreateWithCash(OrdenDispersionExtent ordenDispersion, UsuarioSistemaModel user)
         {
             SqlConnection conn = null;
@@ -77,7 +76,7 @@ namespace CashOut.Data
                 cmd.Parameters.AddWithValue("@IdUsuarioSistema", ordenDispersion.IdUsuarioSistema == null ? 1 : ordenDispersion.IdUsuarioSistema);
                 cmd.Parameters.AddWithValue("@IdTransaccionMerchant", ordenDispersion.IdTransaccionMerchant == null ? (object)DBNull.Value : ordenDispersion.IdTransaccionMerchant);
                 cmd.Parameters.AddWithValue("@notificada_wh", ordenDispersion.notificacion_wh);
-                cmd.Parameters.AddWithValue("@Referencia", ordenDispersion.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones. @0108.0
+                cmd.Parameters.AddWithValue("@Referencia", ordenDispersion.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones.
                 SqlDataReader reader = cmd.ExecuteReader();
                 // The insert is expected to return one row with the new Id. If it returns no row,
                 // reading "Id" throws and the whole transaction is rolled back.
@@ -204,7 +203,6 @@ namespace CashOut.Data
             cmd.Parameters.AddWithValue("@IdUsuarioSistema", item.IdUsuarioSistema == null ? (object)DBNull.Value : item.IdUsuarioSistema);
             cmd.Parameters.AddWithValue("@IdTransaccionMerchant", item.IdTransaccionMerchant == null ? (object)DBNull.Value : item.IdTransaccionMerchant);
             cmd.Parameters.AddWithValue("@notificada_wh", item.notificacion_wh);
-            // @0108-Adicional
             cmd.Parameters.AddWithValue("@Referencia", item.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones.
             // No error is raised when no row has this Id, at least from this side.
             cmd.ExecuteNonQuery();

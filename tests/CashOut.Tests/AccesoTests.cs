@@ -10,7 +10,7 @@ using static CashOut.Tests.Servicio;
 
 namespace CashOut.Tests
 {
-    /// <summary>Jobs 1 and 2: login, password reset, and access control on the operations.</summary>
+    /// <summary>Login, password reset, and access control on the operations.</summary>
     public class AccesoTests
     {
         [Fact]

@@ -11,7 +11,7 @@ using static CashOut.Tests.Servicio;
 
 namespace CashOut.Tests
 {
-    /// <summary>Jobs 12 and 13: bank files and Excel exports out, bank files and answers in.</summary>
+    /// <summary>Bank files and Excel exports out, bank files and answers in.</summary>
     public class ArchivosTests
     {
         static ArchivosTests()

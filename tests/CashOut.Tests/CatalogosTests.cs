@@ -8,7 +8,7 @@ using static CashOut.Tests.Servicio;
 
 namespace CashOut.Tests
 {
-    /// <summary>Jobs 3 to 9: banks, clients, balance movements, states, notifications, system users and the webhook log.</summary>
+    /// <summary>Banks, clients, balance movements, states, notifications, system users and the webhook log.</summary>
     public class CatalogosTests
     {
         [Fact]

@@ -14,7 +14,7 @@ using static CashOut.Tests.Servicio;
 
 namespace CashOut.Tests
 {
-    /// <summary>Jobs 10, 11, 16 and 17: orders, payment lines, the closing e-mail and the client webhooks.</summary>
+    /// <summary>Orders, payment lines, the closing e-mail and the client webhooks.</summary>
     public class OrdenesTests
     {
         private const string Correo = "/tmp/cashout/correo";

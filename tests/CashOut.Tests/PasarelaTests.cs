@@ -10,7 +10,7 @@ using static CashOut.Tests.Servicio;
 
 namespace CashOut.Tests
 {
-    /// <summary>Jobs 14 and 15: dispersion from a gateway transaction, and the gateway's recharge webhooks.</summary>
+    /// <summary>Dispersion from a gateway transaction, and the gateway's recharge webhooks.</summary>
     public class PasarelaTests
     {
         /// <summary>Records a gateway transaction for the gateway stand-in, as only a test may.</summary>
