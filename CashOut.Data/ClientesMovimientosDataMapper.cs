@@ -33,15 +33,15 @@ namespace CashOut.Data
             // from here.
             cmd.Parameters.AddWithValue("@Observacion", item.Observacion ?? "");
 
-            SqlDataReader Con;
-            Con = cmd.ExecuteReader();
+            SqlDataReader reader;
+            reader = cmd.ExecuteReader();
             // The procedure is expected to return the new key in column "Id"; with several rows
             // the last one wins, and with none the item keeps its previous Id.
-            while (Con.Read())
+            while (reader.Read())
             {
                 // Parsing through ToString accepts any numeric column type the procedure returns
                 // for the key.
-                item.Id = int.Parse(Con["Id"].ToString());
+                item.Id = int.Parse(reader["Id"].ToString());
             }
             connection.Close();
             return item;
@@ -83,22 +83,22 @@ namespace CashOut.Data
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetAll", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
-            SqlDataReader Con;
-            Con = cmd.ExecuteReader();
+            SqlDataReader reader;
+            reader = cmd.ExecuteReader();
             List<ClientesMovimientosModel> lstClientesMovimientos = new List<ClientesMovimientosModel>();
 
-            while (Con.Read())
+            while (reader.Read())
             {
                 lstClientesMovimientos.Add(new ClientesMovimientosModel
                 {
-                    Id = (int)Con["Id"],
-                    IdCliente = Con["IdCliente"] == DBNull.Value ? null : (int?)Con["IdCliente"],
-                    Valor = Con["Valor"] == DBNull.Value ? null : (decimal?)Con["Valor"],
-                    FechaMovimiento = Con["FechaMovimiento"] == DBNull.Value ? null : (DateTime?)Con["FechaMovimiento"],
-                    Estado = Con["Estado"] == DBNull.Value ? null : (bool?)Con["Estado"],
-                    FechaRegistro = Con["FechaRegistro"] == DBNull.Value ? null : (DateTime?)Con["FechaRegistro"],
-                    IdUsuarioSistema = Con["IdUsuarioSistema"] == DBNull.Value ? null : (int?)Con["IdUsuarioSistema"],
-                    Observacion = Con["Observacion"] == DBNull.Value ? null : (string)Con["Observacion"]
+                    Id = (int)reader["Id"],
+                    IdCliente = reader["IdCliente"] == DBNull.Value ? null : (int?)reader["IdCliente"],
+                    Valor = reader["Valor"] == DBNull.Value ? null : (decimal?)reader["Valor"],
+                    FechaMovimiento = reader["FechaMovimiento"] == DBNull.Value ? null : (DateTime?)reader["FechaMovimiento"],
+                    Estado = reader["Estado"] == DBNull.Value ? null : (bool?)reader["Estado"],
+                    FechaRegistro = reader["FechaRegistro"] == DBNull.Value ? null : (DateTime?)reader["FechaRegistro"],
+                    IdUsuarioSistema = reader["IdUsuarioSistema"] == DBNull.Value ? null : (int?)reader["IdUsuarioSistema"],
+                    Observacion = reader["Observacion"] == DBNull.Value ? null : (string)reader["Observacion"]
                 });
 
             }
@@ -117,24 +117,24 @@ namespace CashOut.Data
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetById", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@Id", Id);
-            SqlDataReader Con;
-            Con = cmd.ExecuteReader();
+            SqlDataReader reader;
+            reader = cmd.ExecuteReader();
             ClientesMovimientosModel m = null;
 
             // Reading continues past the first row, so the result reflects the final row of the
             // result set.
-            while (Con.Read())
+            while (reader.Read())
             {
                 m = new ClientesMovimientosModel
                 {
-                    Id = (int)Con["Id"],
-                    IdCliente = Con["IdCliente"] == DBNull.Value ? null : (int?)Con["IdCliente"],
-                    Valor = Con["Valor"] == DBNull.Value ? null : (decimal?)Con["Valor"],
-                    FechaMovimiento = Con["FechaMovimiento"] == DBNull.Value ? null : (DateTime?)Con["FechaMovimiento"],
-                    Estado = Con["Estado"] == DBNull.Value ? null : (bool?)Con["Estado"],
-                    FechaRegistro = Con["FechaRegistro"] == DBNull.Value ? null : (DateTime?)Con["FechaRegistro"],
-                    IdUsuarioSistema = Con["IdUsuarioSistema"] == DBNull.Value ? null : (int?)Con["IdUsuarioSistema"],
-                    Observacion = Con["Observacion"] == DBNull.Value ? null : (string)Con["Observacion"]
+                    Id = (int)reader["Id"],
+                    IdCliente = reader["IdCliente"] == DBNull.Value ? null : (int?)reader["IdCliente"],
+                    Valor = reader["Valor"] == DBNull.Value ? null : (decimal?)reader["Valor"],
+                    FechaMovimiento = reader["FechaMovimiento"] == DBNull.Value ? null : (DateTime?)reader["FechaMovimiento"],
+                    Estado = reader["Estado"] == DBNull.Value ? null : (bool?)reader["Estado"],
+                    FechaRegistro = reader["FechaRegistro"] == DBNull.Value ? null : (DateTime?)reader["FechaRegistro"],
+                    IdUsuarioSistema = reader["IdUsuarioSistema"] == DBNull.Value ? null : (int?)reader["IdUsuarioSistema"],
+                    Observacion = reader["Observacion"] == DBNull.Value ? null : (string)reader["Observacion"]
                 };
             }
             connection.Close();
@@ -153,22 +153,22 @@ namespace CashOut.Data
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@IdCliente", IdCliente);
 
-            SqlDataReader Con;
-            Con = cmd.ExecuteReader();
+            SqlDataReader reader;
+            reader = cmd.ExecuteReader();
             List<ClientesMovimientosModel> lstClientesMovimientos = new List<ClientesMovimientosModel>();
 
-            while (Con.Read())
+            while (reader.Read())
             {
                 lstClientesMovimientos.Add(new ClientesMovimientosModel
                 {
-                    Id = (int)Con["Id"],
-                    IdCliente = Con["IdCliente"] == DBNull.Value ? null : (int?)Con["IdCliente"],
-                    Valor = Con["Valor"] == DBNull.Value ? null : (decimal?)Con["Valor"],
-                    FechaMovimiento = Con["FechaMovimiento"] == DBNull.Value ? null : (DateTime?)Con["FechaMovimiento"],
-                    Estado = Con["Estado"] == DBNull.Value ? null : (bool?)Con["Estado"],
-                    FechaRegistro = Con["FechaRegistro"] == DBNull.Value ? null : (DateTime?)Con["FechaRegistro"],
-                    IdUsuarioSistema = Con["IdUsuarioSistema"] == DBNull.Value ? null : (int?)Con["IdUsuarioSistema"],
-                    Observacion = Con["Observacion"] == DBNull.Value ? null : (string)Con["Observacion"]
+                    Id = (int)reader["Id"],
+                    IdCliente = reader["IdCliente"] == DBNull.Value ? null : (int?)reader["IdCliente"],
+                    Valor = reader["Valor"] == DBNull.Value ? null : (decimal?)reader["Valor"],
+                    FechaMovimiento = reader["FechaMovimiento"] == DBNull.Value ? null : (DateTime?)reader["FechaMovimiento"],
+                    Estado = reader["Estado"] == DBNull.Value ? null : (bool?)reader["Estado"],
+                    FechaRegistro = reader["FechaRegistro"] == DBNull.Value ? null : (DateTime?)reader["FechaRegistro"],
+                    IdUsuarioSistema = reader["IdUsuarioSistema"] == DBNull.Value ? null : (int?)reader["IdUsuarioSistema"],
+                    Observacion = reader["Observacion"] == DBNull.Value ? null : (string)reader["Observacion"]
                 });
 
             }
@@ -192,22 +192,22 @@ namespace CashOut.Data
             // the procedure.
             cmd.Parameters.AddWithValue("@StartDate", fechaIni.ToString("yyyy-MM-dd"));
             cmd.Parameters.AddWithValue("@EndDate", fechaFin.ToString("yyyy-MM-dd"));
-            SqlDataReader Con;
-            Con = cmd.ExecuteReader();
+            SqlDataReader reader;
+            reader = cmd.ExecuteReader();
             List<ClientesMovimientosModel> lstClientesMovimientos = new List<ClientesMovimientosModel>();
 
-            while (Con.Read())
+            while (reader.Read())
             {
                 lstClientesMovimientos.Add(new ClientesMovimientosModel
                 {
-                    Id = (int)Con["Id"],
-                    IdCliente = Con["IdCliente"] == DBNull.Value ? null : (int?)Con["IdCliente"],
-                    Valor = Con["Valor"] == DBNull.Value ? null : (decimal?)Con["Valor"],
-                    FechaMovimiento = Con["FechaMovimiento"] == DBNull.Value ? null : (DateTime?)Con["FechaMovimiento"],
-                    Estado = Con["Estado"] == DBNull.Value ? null : (bool?)Con["Estado"],
-                    FechaRegistro = Con["FechaRegistro"] == DBNull.Value ? null : (DateTime?)Con["FechaRegistro"],
-                    IdUsuarioSistema = Con["IdUsuarioSistema"] == DBNull.Value ? null : (int?)Con["IdUsuarioSistema"],
-                    Observacion = Con["Observacion"] == DBNull.Value ? null : (string)Con["Observacion"]
+                    Id = (int)reader["Id"],
+                    IdCliente = reader["IdCliente"] == DBNull.Value ? null : (int?)reader["IdCliente"],
+                    Valor = reader["Valor"] == DBNull.Value ? null : (decimal?)reader["Valor"],
+                    FechaMovimiento = reader["FechaMovimiento"] == DBNull.Value ? null : (DateTime?)reader["FechaMovimiento"],
+                    Estado = reader["Estado"] == DBNull.Value ? null : (bool?)reader["Estado"],
+                    FechaRegistro = reader["FechaRegistro"] == DBNull.Value ? null : (DateTime?)reader["FechaRegistro"],
+                    IdUsuarioSistema = reader["IdUsuarioSistema"] == DBNull.Value ? null : (int?)reader["IdUsuarioSistema"],
+                    Observacion = reader["Observacion"] == DBNull.Value ? null : (string)reader["Observacion"]
                 });
 
             }

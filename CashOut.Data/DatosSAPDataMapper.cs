@@ -20,10 +20,10 @@ namespace CashOut.Data
 		{
 			// Every method builds its Conexion with the same argument 2, so all of them use the
 			// same connection string.
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_INS_DatosSAP", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_INS_DatosSAP", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@IdOrdenDispersion", item.IdOrdenDispersion);
 			// Create turns a null NumeroCuenta or TipoCuenta into an empty string, so on insert
@@ -67,7 +67,7 @@ namespace CashOut.Data
 				// type whose text is an integer works.
 				item.Id = int.Parse(sqlDataReader["Id"].ToString());
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			// The same instance passed in is returned with Id set, so the caller's reference
 			// already sees the change.
 			return item;
@@ -80,10 +80,10 @@ namespace CashOut.Data
 		/// </summary>
 		public void Update(DatosSAPModel item)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_UPD_DatosSAP", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_UPD_DatosSAP", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@Id", item.Id);
 			sqlCommand.Parameters.AddWithValue("@IdOrdenDispersion", item.IdOrdenDispersion);
@@ -115,21 +115,21 @@ namespace CashOut.Data
 			// The affected-row count is discarded, so an Id that matches no record completes
 			// without error.
 			sqlCommand.ExecuteNonQuery();
-			SqlConnection.Close();
+			sqlConnection.Close();
 		}
 
 		public void Delete(int Id)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_DEL_DatosSAPById", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_DEL_DatosSAPById", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@Id", Id);
 			// The affected-row count is not read, so deleting an Id that does not exist raises
 			// nothing.
 			sqlCommand.ExecuteNonQuery();
-			SqlConnection.Close();
+			sqlConnection.Close();
 		}
 
 		/// <summary>
@@ -138,10 +138,10 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPModel> GetAll()
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAll", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAll", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
 			List<DatosSAPModel> list = new List<DatosSAPModel>();
@@ -181,16 +181,16 @@ namespace CashOut.Data
 					DocTipoReceptor = ((sqlDataReader["DocTipoReceptor"] == DBNull.Value) ? null : ((string)sqlDataReader["DocTipoReceptor"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
 		public DatosSAPModel GetById(int Id)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetById", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetById", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@Id", Id);
 			SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
@@ -225,16 +225,16 @@ namespace CashOut.Data
 					DocTipoReceptor = ((sqlDataReader["DocTipoReceptor"] == DBNull.Value) ? null : ((string)sqlDataReader["DocTipoReceptor"]))
 				};
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return result;
 		}
 
 		public DatosSAPModel GetByReferencia(string Referencia, int IdCliente)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByReferencia", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByReferencia", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			// A null Referencia leaves the parameter unset rather than sending SQL NULL.
 			sqlCommand.Parameters.AddWithValue("@Referencia", Referencia);
@@ -271,7 +271,7 @@ namespace CashOut.Data
 					DocTipoReceptor = ((sqlDataReader["DocTipoReceptor"] == DBNull.Value) ? null : ((string)sqlDataReader["DocTipoReceptor"]))
 				};
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return result;
 		}
 
@@ -280,10 +280,10 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPModel> GetByOrdenDispersion(int IdOrdenDispersion)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDispersion", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDispersion", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@IdOrdenDispersion", IdOrdenDispersion);
 			SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
@@ -316,7 +316,7 @@ namespace CashOut.Data
 					DocTipoReceptor = ((sqlDataReader["DocTipoReceptor"] == DBNull.Value) ? null : ((string)sqlDataReader["DocTipoReceptor"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
@@ -362,10 +362,10 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPModel> GetByOrdenDispersionTipoEstado(int IdOrdenDispersion, bool esFinal)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDispersionTipoEstado", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDispersionTipoEstado", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@IdOrdenDispersion", IdOrdenDispersion);
 			sqlCommand.Parameters.AddWithValue("@EsFinal", esFinal);
@@ -399,16 +399,16 @@ namespace CashOut.Data
 					DocTipoReceptor = ((sqlDataReader["DocTipoReceptor"] == DBNull.Value) ? null : ((string)sqlDataReader["DocTipoReceptor"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
 		public List<DatosSAPModel> GetByEstados(int IdEstado)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByEstados", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByEstados", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@IdEstado", IdEstado);
 			SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
@@ -441,16 +441,16 @@ namespace CashOut.Data
 					DocTipoReceptor = ((sqlDataReader["DocTipoReceptor"] == DBNull.Value) ? null : ((string)sqlDataReader["DocTipoReceptor"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
 		public List<DatosSAPModel> GetByDateRange(DateTime? FechaIni = null, DateTime? FechaFin = null)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByDateRange", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByDateRange", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			// Dates are sent as "yyyy-MM-dd" strings, so 08:00 and 23:59 on the same day give the
 			// same parameter, and the procedure sees whole days only. A null bound is a plain
@@ -488,7 +488,7 @@ namespace CashOut.Data
 					DocTipoReceptor = ((sqlDataReader["DocTipoReceptor"] == DBNull.Value) ? null : ((string)sqlDataReader["DocTipoReceptor"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
@@ -498,10 +498,10 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPModel> GetByTipoEstado(bool EsFinal, bool EsError, DateTime? FechaIni = null, DateTime? FechaFin = null)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByTypeEstado", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByTypeEstado", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@EsFinal", EsFinal);
 			sqlCommand.Parameters.AddWithValue("@EsError", EsError);
@@ -537,16 +537,16 @@ namespace CashOut.Data
 					DocTipoReceptor = ((sqlDataReader["DocTipoReceptor"] == DBNull.Value) ? null : ((string)sqlDataReader["DocTipoReceptor"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
 		public List<DatosSAPModel> GetByOrdenDocumento(int IdOrden, string Documento)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDocumento", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetAllByOrdenDocumento", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			// The order id is sent under the name @IdOrdenDispersion, which is the name the
 			// procedure expects.
@@ -585,7 +585,7 @@ namespace CashOut.Data
 				});
 			}
 
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
@@ -595,10 +595,10 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPLargeModel> GetCustomByDatesAndClient(DateTime FechaIni, DateTime FechaFin, int? IdCliente, bool isCliente)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomQuery", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomQuery", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			// Both bounds are required here and always go out as day-only "yyyy-MM-dd" text. Any
 			// time of day on FechaIni or FechaFin is dropped.
@@ -649,7 +649,7 @@ namespace CashOut.Data
 					EstadoCumplimiento = ((sqlDataReader["EstadoCumplimiento"] == DBNull.Value) ? null : ((string)sqlDataReader["EstadoCumplimiento"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
@@ -659,10 +659,10 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPLargeModel> GetCustomByTypeStatusDatesAndClient(bool EsFinal, bool EsError, DateTime FechaIni, DateTime FechaFin, int? IdCliente)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByTypeStatusAndClient", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPGetByTypeStatusAndClient", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@EsFinal", EsFinal);
 			sqlCommand.Parameters.AddWithValue("@EsError", EsError);
@@ -706,7 +706,7 @@ namespace CashOut.Data
 					EstadoCumplimiento = ((sqlDataReader["EstadoCumplimiento"] == DBNull.Value) ? null : ((string)sqlDataReader["EstadoCumplimiento"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
@@ -716,10 +716,10 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPLargeModel> GetCustomByStatus(int IdEstado)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomByStatus", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomByStatus", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@IdEstado", IdEstado);
 			SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
@@ -759,7 +759,7 @@ namespace CashOut.Data
 					EstadoCumplimiento = ((sqlDataReader["EstadoCumplimiento"] == DBNull.Value) ? null : ((string)sqlDataReader["EstadoCumplimiento"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 
@@ -769,10 +769,10 @@ namespace CashOut.Data
 		/// </summary>
 		public List<DatosSAPLargeModel> GetCustomByStatusCompliance(int IdEstadoCumplimiento)
 		{
-			Conexion Conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
-			using SqlConnection SqlConnection = new SqlConnection(Conexion.CadenaConexion);
-			SqlConnection.Open();
-			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomByStatusCompliance", SqlConnection);
+			Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO);
+			using SqlConnection sqlConnection = new SqlConnection(conexion.CadenaConexion);
+			sqlConnection.Open();
+			SqlCommand sqlCommand = new SqlCommand("dbo.PA_SEL_DatosSAPCustomByStatusCompliance", sqlConnection);
 			sqlCommand.CommandType = CommandType.StoredProcedure;
 			sqlCommand.Parameters.AddWithValue("@IdEstadoCumplimiento", IdEstadoCumplimiento);
 			SqlDataReader sqlDataReader = sqlCommand.ExecuteReader();
@@ -812,7 +812,7 @@ namespace CashOut.Data
 					EstadoCumplimiento = ((sqlDataReader["EstadoCumplimiento"] == DBNull.Value) ? null : ((string)sqlDataReader["EstadoCumplimiento"]))
 				});
 			}
-			SqlConnection.Close();
+			sqlConnection.Close();
 			return list;
 		}
 

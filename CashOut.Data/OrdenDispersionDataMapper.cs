@@ -148,17 +148,17 @@ namespace CashOut.Data
                     // reading Id throws, so the catch rolls back the order and every line inserted
                     // above.
                     ordenDispersion.IdEstado = (new EstadosDataMapper().GetByTipo("Dispersion").Where(x => x.Nombre == "Pendiente").FirstOrDefault()).Id;
-                    var orden = new SqlCommand("dbo.PA_UPD_OrdenDispersion", conn, transaction) { CommandType = CommandType.StoredProcedure };
-                    orden.Parameters.AddWithValue("@Id", ordenDispersion.Id);
-                    orden.Parameters.AddWithValue("@IdCliente", ordenDispersion.IdCliente == null ? (object)DBNull.Value : ordenDispersion.IdCliente);
-                    orden.Parameters.AddWithValue("@IdEstado", ordenDispersion.IdEstado);
-                    orden.Parameters.AddWithValue("@Estado", ordenDispersion.Estado == null ? (object)DBNull.Value : ordenDispersion.Estado);
-                    orden.Parameters.AddWithValue("@FechaRegistro", ordenDispersion.FechaRegistro == null ? (object)DBNull.Value : ordenDispersion.FechaRegistro);
-                    orden.Parameters.AddWithValue("@IdUsuarioSistema", ordenDispersion.IdUsuarioSistema == null ? (object)DBNull.Value : ordenDispersion.IdUsuarioSistema);
-                    orden.Parameters.AddWithValue("@IdTransaccionMerchant", ordenDispersion.IdTransaccionMerchant == null ? (object)DBNull.Value : ordenDispersion.IdTransaccionMerchant);
-                    orden.Parameters.AddWithValue("@notificada_wh", ordenDispersion.notificacion_wh);
-                    orden.Parameters.AddWithValue("@Referencia", ordenDispersion.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones.
-                    orden.ExecuteNonQuery();
+                    var ordenCmd = new SqlCommand("dbo.PA_UPD_OrdenDispersion", conn, transaction) { CommandType = CommandType.StoredProcedure };
+                    ordenCmd.Parameters.AddWithValue("@Id", ordenDispersion.Id);
+                    ordenCmd.Parameters.AddWithValue("@IdCliente", ordenDispersion.IdCliente == null ? (object)DBNull.Value : ordenDispersion.IdCliente);
+                    ordenCmd.Parameters.AddWithValue("@IdEstado", ordenDispersion.IdEstado);
+                    ordenCmd.Parameters.AddWithValue("@Estado", ordenDispersion.Estado == null ? (object)DBNull.Value : ordenDispersion.Estado);
+                    ordenCmd.Parameters.AddWithValue("@FechaRegistro", ordenDispersion.FechaRegistro == null ? (object)DBNull.Value : ordenDispersion.FechaRegistro);
+                    ordenCmd.Parameters.AddWithValue("@IdUsuarioSistema", ordenDispersion.IdUsuarioSistema == null ? (object)DBNull.Value : ordenDispersion.IdUsuarioSistema);
+                    ordenCmd.Parameters.AddWithValue("@IdTransaccionMerchant", ordenDispersion.IdTransaccionMerchant == null ? (object)DBNull.Value : ordenDispersion.IdTransaccionMerchant);
+                    ordenCmd.Parameters.AddWithValue("@notificada_wh", ordenDispersion.notificacion_wh);
+                    ordenCmd.Parameters.AddWithValue("@Referencia", ordenDispersion.Referencia ?? (object)DBNull.Value);  //Ubicado de esta manera para validar que cuando la referencia sea nula se inserte como nula sin hacer validaciones.
+                    ordenCmd.ExecuteNonQuery();
                 
                 }
                
@@ -217,10 +217,10 @@ namespace CashOut.Data
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_OrdenDispersionGetAll", cn) { CommandType = CommandType.StoredProcedure };
             SqlDataReader dr = cmd.ExecuteReader();
             // An empty list, never null, is returned when the table has no rows.
-            var listOrdenDispInvers = new List<OrdenDispersionModel>();
+            var listOrdenDispersion = new List<OrdenDispersionModel>();
             while (dr.Read())
             {
-                listOrdenDispInvers.Add(
+                listOrdenDispersion.Add(
                 new OrdenDispersionModel
                 {
                     Id = (int)dr["Id"],
@@ -236,7 +236,7 @@ namespace CashOut.Data
                 );
             }
             cn.Close();
-            return listOrdenDispInvers;
+            return listOrdenDispersion;
         }
 
         public OrdenDispersionModel GetById(int Id)
@@ -340,10 +340,10 @@ namespace CashOut.Data
             cmd.Parameters.AddWithValue("@IdCliente", IdCliente);
             SqlDataReader dr = cmd.ExecuteReader();
             // An empty list, never null, is returned when the client has no orders.
-            var listOrdenDispInvers = new List<OrdenDispersionModel>();
+            var listOrdenDispersion = new List<OrdenDispersionModel>();
             while (dr.Read())
             {
-                listOrdenDispInvers.Add(
+                listOrdenDispersion.Add(
                 new OrdenDispersionModel
                 {
                     Id = (int)dr["Id"],
@@ -359,7 +359,7 @@ namespace CashOut.Data
                 );
             }
             cn.Close();
-            return listOrdenDispInvers;
+            return listOrdenDispersion;
         }
 
         public List<OrdenDispersionModel> GetByEstados(int IdEstado)
@@ -371,10 +371,10 @@ namespace CashOut.Data
             cmd.Parameters.AddWithValue("@IdEstado", IdEstado);
             SqlDataReader dr = cmd.ExecuteReader();
             // An empty list, never null, is returned when no order is in this state.
-            var listOrdenDispInvers = new List<OrdenDispersionModel>();
+            var listOrdenDispersion = new List<OrdenDispersionModel>();
             while (dr.Read())
             {
-                listOrdenDispInvers.Add(
+                listOrdenDispersion.Add(
                 new OrdenDispersionModel
                 {
                     Id = (int)dr["Id"],
@@ -390,7 +390,7 @@ namespace CashOut.Data
                 );
             }
             cn.Close();
-            return listOrdenDispInvers;
+            return listOrdenDispersion;
         }
     }
 }

@@ -137,7 +137,7 @@ namespace CashOut.Data
             using SqlConnection con = new SqlConnection(new Conexion(1).CadenaConexion);
             con.Open();
             // "1 = 1" lets every filter start with " AND " without special-casing the first one.
-            string windQuery = "SELECT * FROM VW_SEL_GetResumenPersonas where 1 = 1 ";
+            string sqlQuery = "SELECT * FROM VW_SEL_GetResumenPersonas where 1 = 1 ";
             SqlCommand cmd = new SqlCommand();
             int index = 0;
             foreach (var item in query)
@@ -149,14 +149,14 @@ namespace CashOut.Data
                 // key "a]b" becomes [a]]b]. With {Ciudad: X, Estado: Y} the text grows to "...
                 // where 1 = 1  AND [Ciudad] = @p0 AND [Estado] = @p1". A key that names no view
                 // column makes the query fail with an invalid column error.
-                windQuery += " AND [" + item.Key.Replace("]", "]]") + "] = " + paramName;
+                sqlQuery += " AND [" + item.Key.Replace("]", "]]") + "] = " + paramName;
                 // A null value is sent as an empty string. It therefore matches only empty strings
                 // and never rows where the column is NULL.
                 cmd.Parameters.AddWithValue(paramName, item.Value ?? "");
             }
             // Connection and text are assigned after the loop because the text is only complete
             // once every filter has been appended.
-            cmd.CommandText = windQuery;
+            cmd.CommandText = sqlQuery;
             cmd.Connection = con;
             cmd.CommandType = CommandType.Text;
             SqlDataReader dr = cmd.ExecuteReader();
