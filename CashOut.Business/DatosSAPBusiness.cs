@@ -139,9 +139,7 @@ namespace CashOut.Business
             OrdenDispersionExtent ordenExtent = new OrdenDispersionExtent(orden);
 
             DatosSAPDataMapper datosSAPDataMapper = new DatosSAPDataMapper();
-            List<DatosSAPModel> datosSaps = datosSAPDataMapper.GetByOrdenDispersion(IdOrdenDispersion);
-
-            ordenExtent.datosSAPs = datosSaps;
+            ordenExtent.datosSAPs = datosSAPDataMapper.GetByOrdenDispersion(IdOrdenDispersion);
 
             ClientesDataMapper clientesDataMapper = new ClientesDataMapper();
             ClientesModel cliente = clientesDataMapper.GetById((int)ordenExtent.IdCliente);
@@ -157,7 +155,7 @@ namespace CashOut.Business
                     throw new WebFaultException<string>("El cliente indicado no tiene URL de notificación configurada.", HttpStatusCode.BadRequest);
                 }
 
-                var httpRequest = (HttpWebRequest)WebRequest.CreateHttp(cliente.UrlNotificacion);
+                var httpRequest = WebRequest.CreateHttp(cliente.UrlNotificacion);
                 httpRequest.Method = "POST";
                 httpRequest.ContentType = "application/json; charset=utf-8";
                 var data = Encoding.UTF8.GetBytes(json);
@@ -208,7 +206,7 @@ namespace CashOut.Business
             ResumenOrdenModel datos = new ResumenOrdenModel();
             OrdenDispersionModel orden = new OrdenDispersionBusiness().GetById(IdOrden);
             ClientesModel cliente = new ClientesBusiness().GetById((int)orden.IdCliente);
-            EstadosModel estadoOrd = new EstadosBusiness().GetById((int)orden.IdEstado);
+            EstadosModel estadoOrd = new EstadosBusiness().GetById(orden.IdEstado);
 
             List<DatosSAPModel> datosSapsFinales = new DatosSAPBusiness().GetByOrdenDispersion(IdOrden);
 
@@ -232,7 +230,7 @@ namespace CashOut.Business
                     Logger.Log("DatosSAPBusiness", "ConsumirWebHookCliente", "El cliente indicado no tiene URL de notificación configurada. Cliente: " + cliente.Nombre);
                 }
 
-                var httpRequest = (HttpWebRequest)WebRequest.CreateHttp(cliente.UrlNotificacion);
+                var httpRequest = WebRequest.CreateHttp(cliente.UrlNotificacion);
                 httpRequest.Method = "POST";
                 httpRequest.ContentType = "application/json; charset=utf-8";
                 var data = Encoding.UTF8.GetBytes(json);
@@ -418,7 +416,6 @@ namespace CashOut.Business
                 List<DatosSAPModel> datosSAP = new DatosSAPDataMapper().GetByOrdenDispersion(IdOrdenDispersion)
                     .Where(x => x.IdEstado == 3).ToList();
 
-                var cargaOperacion = new CargaOperacion();
                 StringBuilder sb = new StringBuilder();
 
                 foreach (DatosSAPModel data in datosSAP)
@@ -596,12 +593,11 @@ namespace CashOut.Business
 
                         worksheet.Cells["M" + i.ToString()].Value = estados.Find(e => e.Id == data.IdEstado).Nombre;
                         worksheet.Cells["N" + i.ToString()].Value = data.FechaRegistro.Value.ToString("yyyy-MM-dd");
-                        worksheet.Cells["O" + i.ToString()].Value = clientes.Find(io => io.Id == toOrden.IdCliente).Nombre; ;
+                        worksheet.Cells["O" + i.ToString()].Value = clientes.Find(io => io.Id == toOrden.IdCliente).Nombre;
 
                         i = i + 1;
                     }
 
-                    var fi = new FileInfo(ruta);
                     excel.SaveAs(ruta);
                     fileBytes = File.ReadAllBytes(ruta);
                     File.Delete(ruta);
@@ -622,7 +618,6 @@ namespace CashOut.Business
             {
                 List<DatosSAPModel> datosSAP = new DatosSAPDataMapper().GetByOrdenDispersion(IdOrdenDispersion);
 
-                var cargaOperacion = new CargaOperacion();
                 StringBuilder sb = new StringBuilder();
 
                 foreach (DatosSAPModel data in datosSAP)
@@ -793,7 +788,6 @@ namespace CashOut.Business
                     ExcelWorksheet worksheet = workbook.Worksheets[0];
                     int rowTotals = worksheet.Rows.Count;
 
-                    EstadosDataMapper edm = new EstadosDataMapper();
                     BancosDataMapper bdm = new BancosDataMapper();
                     for (int i = 1; i < rowTotals; i++)
                     {
@@ -855,8 +849,8 @@ namespace CashOut.Business
                 DatosSAPDataMapper datosSAPDataMapper = new DatosSAPDataMapper();
                 ClientesMovimientosDataMapper clientesMovimientosDataMapper = new ClientesMovimientosDataMapper();
 
-                OrdenDispersionDataMapper odataMapper = new OrdenDispersionDataMapper();
-                OrdenDispersionModel od = odataMapper.GetById(cargaRespuesta.idOrdenDispercion);
+                OrdenDispersionDataMapper ordenDataMapper = new OrdenDispersionDataMapper();
+                OrdenDispersionModel od = ordenDataMapper.GetById(cargaRespuesta.idOrdenDispercion);
 
                 UsuarioSistemaDataMapper usuarioSistemaDataMapper = new UsuarioSistemaDataMapper();
                 UsuarioSistemaModel usuario = usuarioSistemaDataMapper.GetByToken(auth);
@@ -921,8 +915,7 @@ namespace CashOut.Business
 
                         od.IdEstado = new EstadosDataMapper().GetAll().Where(_ => _.Nombre == "Procesada").FirstOrDefault().Id;
 
-                        OrdenDispersionDataMapper orden = new OrdenDispersionDataMapper();
-                        orden.Update(od);
+                        new OrdenDispersionDataMapper().Update(od);
                     }
                     catch (Exception ex)
                     {
@@ -951,8 +944,8 @@ namespace CashOut.Business
                 DatosSAPDataMapper datosSAPDataMapper = new DatosSAPDataMapper();
                 ClientesMovimientosDataMapper clientesMovimientosDataMapper = new ClientesMovimientosDataMapper();
 
-                OrdenDispersionDataMapper odataMapper = new OrdenDispersionDataMapper();
-                OrdenDispersionModel od = odataMapper.GetById(cargaRespuesta.idOrdenDispercion);
+                OrdenDispersionDataMapper ordenDataMapper = new OrdenDispersionDataMapper();
+                OrdenDispersionModel od = ordenDataMapper.GetById(cargaRespuesta.idOrdenDispercion);
 
                 UsuarioSistemaDataMapper usuarioSistemaDataMapper = new UsuarioSistemaDataMapper();
                 UsuarioSistemaModel usuario = usuarioSistemaDataMapper.GetByToken(auth);
@@ -1030,8 +1023,7 @@ namespace CashOut.Business
 
                         od.IdEstado = new EstadosDataMapper().GetAll().Where(_ => _.Nombre == "Procesada").FirstOrDefault().Id;
 
-                        OrdenDispersionDataMapper orden = new OrdenDispersionDataMapper();
-                        orden.Update(od);
+                        new OrdenDispersionDataMapper().Update(od);
                     }
                     catch (Exception ex)
                     {

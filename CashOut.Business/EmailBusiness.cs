@@ -12,8 +12,6 @@ namespace CashOut.Business
     /// </summary>
     public class EmailBusiness
         {
-        private MailKit.Net.Smtp.SmtpClient smtp = new MailKit.Net.Smtp.SmtpClient();
-        private NetworkCredential cert = new NetworkCredential();
 
         private static SmtpSection smtpSection = (SmtpSection) ConfigurationManager.GetSection("system.net/mailSettings/smtp");
         public static SmtpSection SmtpSection { get => smtpSection; set => smtpSection = value; }
@@ -27,7 +25,7 @@ namespace CashOut.Business
         int port = EmailBusiness.SmtpSection.Network.Port;
         bool ssl = EmailBusiness.SmtpSection.Network.EnableSsl;
         string strUserName = EmailBusiness.SmtpSection.Network.UserName;
-        string strFromPass = EmailBusiness.SmtpSection.Network.Password;
+        string strPassword = EmailBusiness.SmtpSection.Network.Password;
 
         #endregion
         /// <summary>
@@ -39,16 +37,16 @@ namespace CashOut.Business
             {
             try
                 {
-                    var COrreo = ConfigurationManager.AppSettings.Get("CorreoNotificacion");
-                var MimeMessage = new MimeKit.MimeMessage();
-                MimeMessage.From.Add(new MimeKit.MailboxAddress("", EmailBusiness.SmtpSection.From));
-                MimeMessage.To.Add(new MimeKit.MailboxAddress("", COrreo));
-                MimeMessage.Subject = "Notificacion de cierre de dispersión.";
+                    var correo = ConfigurationManager.AppSettings.Get("CorreoNotificacion");
+                var mensaje = new MimeKit.MimeMessage();
+                mensaje.From.Add(new MimeKit.MailboxAddress("", EmailBusiness.SmtpSection.From));
+                mensaje.To.Add(new MimeKit.MailboxAddress("", correo));
+                mensaje.Subject = "Notificacion de cierre de dispersión.";
                 
                 MimeKit.TextPart text=new MimeKit.TextPart("plain");
                 text.Text = "Buen dia.\n Se le notifica que el usuario " + usuario + " ha creado una dispersión con ID: ." + idOrden + " para el cliente " + cliente + ".\nAgradecemos su pronto proceso. ";
-                MimeMessage.Body = text;
-                EnviarMensaje(MimeMessage);
+                mensaje.Body = text;
+                EnviarMensaje(mensaje);
                 return true;
                 }
             catch (Exception ex)
@@ -62,18 +60,17 @@ namespace CashOut.Business
             }
 
         /// <summary>
-        /// Each send opens, authenticates and closes a new client. The smtp field is never used
-        /// here.
+        /// Each send opens, authenticates and closes a new client.
         /// </summary>
-        private void EnviarMensaje(MimeKit.MimeMessage MimeMessage)
+        private void EnviarMensaje(MimeKit.MimeMessage mensaje)
             {
-            using (var smtpSChe = new MailKit.Net.Smtp.SmtpClient())
+            using (var smtpClient = new MailKit.Net.Smtp.SmtpClient())
                 {
                 // The third argument is EnableSsl from config: SSL from the start only when it is set.
-                smtpSChe.Connect(this.strHost, this.port, this.ssl);
-                smtpSChe.Authenticate(this.strUserName, this.strFromPass);
-                smtpSChe.Send(MimeMessage);
-                smtpSChe.Disconnect(true);
+                smtpClient.Connect(this.strHost, this.port, this.ssl);
+                smtpClient.Authenticate(this.strUserName, this.strPassword);
+                smtpClient.Send(mensaje);
+                smtpClient.Disconnect(true);
                 }
             }
         }

@@ -204,8 +204,7 @@ namespace CashOut.Business
             OrdenDispersionDataMapper ordenDispersionDataMapper = new OrdenDispersionDataMapper();
             DatosSAPDataMapper datosSAPsDataMapper = new DatosSAPDataMapper();
             OrdenDispersionExtent OrdenExtends= new  OrdenDispersionExtent(ordenDispersionDataMapper.GetById(Id));
-            List<DatosSAPModel> datosSAPs = datosSAPsDataMapper.GetByOrdenDispersion(Id);
-            OrdenExtends.datosSAPs = datosSAPs; 
+            OrdenExtends.datosSAPs = datosSAPsDataMapper.GetByOrdenDispersion(Id);
             return OrdenExtends;
             }
         public OrdenDispersionExtent GetExtByReferencia(string Referencia, int  IdCliente)
@@ -220,8 +219,7 @@ namespace CashOut.Business
                 new ExceptionInfo("005", "La referencia buscada no existe."), HttpStatusCode.NotFound);
                 }
             OrdenDispersionExtent OrdenExtends = new OrdenDispersionExtent(Orden);
-            List<DatosSAPModel> datosSAPs = datosSAPsDataMapper.GetByOrdenDispersion(Orden.Id);
-            OrdenExtends.datosSAPs = datosSAPs;
+            OrdenExtends.datosSAPs = datosSAPsDataMapper.GetByOrdenDispersion(Orden.Id);
             return OrdenExtends;
             }
 

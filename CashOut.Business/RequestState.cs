@@ -34,7 +34,7 @@ namespace CashOut.Business
 		public ManualResetEvent allDone =
 			new ManualResetEvent(false);
         public WebException OperationException;
-		public WebFaultException<ExceptionInfo> ControlledExpection { get; internal set; }
+		public WebFaultException<ExceptionInfo> ControlledException { get; internal set; }
 		public object Objecto;
 
 		// Inicializa los campos
