@@ -215,11 +215,11 @@ namespace CashOut
 
         public void UpdateDatosSAP(DatosSAPModel datosSAP)
         {
-            DatosSAPBusiness dataSAPBussines = new DatosSAPBusiness();
-            dataSAPBussines.Update(datosSAP);
-            if (dataSAPBussines.ValidarDatosOrden(datosSAP.IdOrdenDispersion))
+            DatosSAPBusiness datosSAPBusiness = new DatosSAPBusiness();
+            datosSAPBusiness.Update(datosSAP);
+            if (datosSAPBusiness.ValidarDatosOrden(datosSAP.IdOrdenDispersion))
             {
-                dataSAPBussines.ConsumirWebHookCliente(datosSAP.IdOrdenDispersion);
+                datosSAPBusiness.ConsumirWebHookCliente(datosSAP.IdOrdenDispersion);
             }
 
         }
@@ -270,22 +270,20 @@ namespace CashOut
 
         public List<DatosSAPLargeModel> GetCustomByDatesAndClient(string FechaIni, string FechaFin, int IdCliente)
         {
-            var dataSap = new DatosSAPBusiness();
+            var datosSAPBusiness = new DatosSAPBusiness();
 
             var FechaFinDate = DateTime.Parse(FechaFin);
             var FechaIniDate = DateTime.Parse(FechaIni);
 
             int? IdClienteInt = IdCliente != 0 ? IdCliente : (int?)null;
 
-            return dataSap.GetCustomByDatesAndClient(FechaIniDate, FechaFinDate, IdClienteInt);
+            return datosSAPBusiness.GetCustomByDatesAndClient(FechaIniDate, FechaFinDate, IdClienteInt);
         }
 
         public List<DatosSAPLargeModel> GetCustomByTypeStatusDatesAndClient(bool EsFinal, bool EsError, string FechaIni, string FechaFin, int IdCliente)
         {
-            var dataSap = new DatosSAPBusiness();
+            var datosSAPBusiness = new DatosSAPBusiness();
 
-            bool EsFin = EsFinal;
-            bool EsErr = EsError;
 
 
 
@@ -296,7 +294,7 @@ namespace CashOut
             int? IdClienteInt = IdCliente != 0 ? IdCliente : (int?)null;
 
 
-            return dataSap.GetCustomByTypeStatusDatesAndClient(EsFin, EsErr, FechaIniDate, FechaFinDate, IdClienteInt);
+            return datosSAPBusiness.GetCustomByTypeStatusDatesAndClient(EsFinal, EsError, FechaIniDate, FechaFinDate, IdClienteInt);
         }
 
         public List<DatosSAPLargeModel> GetCustomByStatus(int IdEstado)
@@ -398,14 +396,14 @@ namespace CashOut
 
         #region Estados
 
-        public EstadosModel CreateEstado(EstadosModel estados)
+        public EstadosModel CreateEstado(EstadosModel estado)
         {
-            return new EstadosBusiness().Create(estados);
+            return new EstadosBusiness().Create(estado);
         }
 
-        public void UpdateEstado(EstadosModel estados)
+        public void UpdateEstado(EstadosModel estado)
         {
-            new EstadosBusiness().Update(estados);
+            new EstadosBusiness().Update(estado);
         }
 
         public List<EstadosModel> GetAllEstados()
@@ -578,10 +576,9 @@ namespace CashOut
 
         public int CrearDispersionDesdeTransaccionTormeria(int idTransaccionTormeria)
         {
-            DatosSAPBusiness dataSAPBussines = new DatosSAPBusiness();
+            DatosSAPBusiness datosSAPBusiness = new DatosSAPBusiness();
             OrdenDispersionBusiness ordenDispersionBusiness = new OrdenDispersionBusiness();
             ClientesMovimientosBusiness clientesMovimientosBusiness = new ClientesMovimientosBusiness();
-            UsuarioSistemaBusiness usuarioSistemaBusiness = new UsuarioSistemaBusiness();
             ResumenPersonasComplianceBusiness resumenPersonasComplianceBusiness = new ResumenPersonasComplianceBusiness();
 
             //Obtengo la transaccion 
@@ -600,8 +597,8 @@ namespace CashOut
             }
 
             //Valido las credenciales del comercio
-            string userInfo = WebOperationContext.Current.IncomingRequest.Headers["Authorization"];
-            byte[] data = Convert.FromBase64String(userInfo.Split(' ')[1]);
+            string authorizationHeader = WebOperationContext.Current.IncomingRequest.Headers["Authorization"];
+            byte[] data = Convert.FromBase64String(authorizationHeader.Split(' ')[1]);
             string[] userCredentials = System.Text.Encoding.UTF8.GetString(data, 0, data.Length).Split(':');
             UsuarioSistemaModel UserInfo = Login(userCredentials[0], Criptography.CreateMD5(userCredentials[1]));
 
@@ -624,7 +621,7 @@ namespace CashOut
                     FechaRegistro = DateTime.Now,
                     IdCliente = UserInfo.IdCliente,
                     IdUsuarioSistema = UserInfo.Id,
-                    Valor = (decimal)transaccionMerchant.amount,
+                    Valor = transaccionMerchant.amount,
                     Observacion = "Movimiento generado por transaccion merchant: " + transaccionMerchant.id,
                     Id = 0
                 });
@@ -673,7 +670,7 @@ namespace CashOut
                     dispersion.IdUsuarioSistema = UserInfo.Id;
                     dispersion.CausalRechazo = "";
 
-                    dataSAPBussines.Create(dispersion);
+                    datosSAPBusiness.Create(dispersion);
                 }
 
                 return 1;
@@ -687,10 +684,9 @@ namespace CashOut
 
         public int CrearDispersionDesdeDalvoVel(int idTransaccion)
         {
-            DatosSAPBusiness dataSAPBussines = new DatosSAPBusiness();
+            DatosSAPBusiness datosSAPBusiness = new DatosSAPBusiness();
             OrdenDispersionBusiness ordenDispersionBusiness = new OrdenDispersionBusiness();
             ClientesMovimientosBusiness clientesMovimientosBusiness = new ClientesMovimientosBusiness();
-            UsuarioSistemaBusiness usuarioSistemaBusiness = new UsuarioSistemaBusiness();
             ResumenPersonasComplianceBusiness resumenPersonasComplianceBusiness = new ResumenPersonasComplianceBusiness();
 
             //Obtengo la transaccion 
@@ -709,8 +705,8 @@ namespace CashOut
             }
 
             //Valido las credenciales del comercio
-            string userInfo = WebOperationContext.Current.IncomingRequest.Headers["Authorization"];
-            byte[] data = Convert.FromBase64String(userInfo.Split(' ')[1]);
+            string authorizationHeader = WebOperationContext.Current.IncomingRequest.Headers["Authorization"];
+            byte[] data = Convert.FromBase64String(authorizationHeader.Split(' ')[1]);
             string[] userCredentials = System.Text.Encoding.UTF8.GetString(data, 0, data.Length).Split(':');
             UsuarioSistemaModel UserInfo = Login(userCredentials[0], Criptography.CreateMD5(userCredentials[1]));
 
@@ -733,7 +729,7 @@ namespace CashOut
                     FechaRegistro = DateTime.Now,
                     IdCliente = UserInfo.IdCliente,
                     IdUsuarioSistema = UserInfo.Id,
-                    Valor = (decimal)transaccionMerchant.amount,
+                    Valor = transaccionMerchant.amount,
                     Observacion = "Movimiento generado por transaccion merchant: " + transaccionMerchant.id,
                     Id = 0
                 });
@@ -782,7 +778,7 @@ namespace CashOut
                     dispersion.IdUsuarioSistema = UserInfo.Id;
                     dispersion.CausalRechazo = "";
 
-                    dataSAPBussines.Create(dispersion);
+                    datosSAPBusiness.Create(dispersion);
                 }
 
                 return 1;
@@ -830,9 +826,9 @@ namespace CashOut
             return new ConsumosOrdenesBusiness().GetAll();
         }
 
-        public ConsumosOrdenesModel GetConsumosOrdenesById(int ID)
+        public ConsumosOrdenesModel GetConsumosOrdenesById(int Id)
         {
-            return new ConsumosOrdenesBusiness().GetById(ID);
+            return new ConsumosOrdenesBusiness().GetById(Id);
         }
 
         public List<ConsumosOrdenesModel> GetConsumosOrdenesByOrdenDispersion(int IdOrdenDispersion)
@@ -850,15 +846,15 @@ namespace CashOut
                 if (pago.idstatus.nombre == "Exitosa")
                 {
                     int idClientePasarella = int.Parse(pago.externalorder.Split('_')[0]);
-                    ClientesBusiness clienteBussines = new ClientesBusiness();
-                    ClientesModel cliente = clienteBussines.GetById(idClientePasarella);
-                    ClientesMovimientosBusiness clienteMovimientosBussines = new ClientesMovimientosBusiness();
+                    ClientesBusiness clientesBusiness = new ClientesBusiness();
+                    ClientesModel cliente = clientesBusiness.GetById(idClientePasarella);
+                    ClientesMovimientosBusiness clientesMovimientosBusiness = new ClientesMovimientosBusiness();
 
-                    return clienteMovimientosBussines.Create(new ClientesMovimientosModel()
+                    return clientesMovimientosBusiness.Create(new ClientesMovimientosModel()
                     {
                         IdCliente = cliente.Id,
                         IdUsuarioSistema = 1,
-                        Valor = (decimal)pago.amount,
+                        Valor = pago.amount,
                         FechaRegistro = DateTime.Now,
                         Estado = true,
                         FechaMovimiento = DateTime.Now,
@@ -889,15 +885,15 @@ namespace CashOut
                     }
 
                     int idClientePasarella = pago.additionaldata.Message.idCliente;
-                    ClientesBusiness clienteBussines = new ClientesBusiness();
-                    ClientesModel cliente = clienteBussines.GetById(idClientePasarella);
-                    ClientesMovimientosBusiness clienteMovimientosBussines = new ClientesMovimientosBusiness();
+                    ClientesBusiness clientesBusiness = new ClientesBusiness();
+                    ClientesModel cliente = clientesBusiness.GetById(idClientePasarella);
+                    ClientesMovimientosBusiness clientesMovimientosBusiness = new ClientesMovimientosBusiness();
 
-                    return clienteMovimientosBussines.Create(new ClientesMovimientosModel()
+                    return clientesMovimientosBusiness.Create(new ClientesMovimientosModel()
                     {
                         IdCliente = cliente.Id,
                         IdUsuarioSistema = 1,                     
-                        Valor = (decimal)pago.amount,
+                        Valor = pago.amount,
                         FechaRegistro = DateTime.Now,
                         Estado = true,
                         FechaMovimiento = DateTime.Now,

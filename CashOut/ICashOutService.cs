@@ -234,12 +234,12 @@ namespace CashOut
         [OperationContract]
         [AuthorizeRole(new[] { "Administrador" })]
         [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json)]
-        EstadosModel CreateEstado(EstadosModel estados);
+        EstadosModel CreateEstado(EstadosModel estado);
 
         [OperationContract]
         [AuthorizeRole(new[] { "Administrador" })]
         [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json)]
-        void UpdateEstado(EstadosModel estados);
+        void UpdateEstado(EstadosModel estado);
 
         [OperationContract]
         [AuthorizeRole(new[] { "Todos" })]
@@ -260,11 +260,11 @@ namespace CashOut
         #region Notificaciones
         [OperationContract]
         [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json)]
-        NotificacionesModel CreateNotificaciones(NotificacionesModel consulta);
+        NotificacionesModel CreateNotificaciones(NotificacionesModel notificacion);
 
         [OperationContract]
         [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json)]
-        void UpdateNotificaciones(NotificacionesModel consulta);
+        void UpdateNotificaciones(NotificacionesModel notificacion);
 
         [OperationContract]
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, UriTemplate = "GetAllNotificaciones")]
@@ -395,12 +395,12 @@ namespace CashOut
         [OperationContract]
         [AuthorizeRole(new[] { "Administrador" })]
         [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json)]
-        ConsumosOrdenesModel CreateConsumosOrdenes(ConsumosOrdenesModel consulta);
+        ConsumosOrdenesModel CreateConsumosOrdenes(ConsumosOrdenesModel consumoOrden);
 
         [OperationContract]
         [AuthorizeRole(new[] { "Administrador" })]
         [WebInvoke(Method = "POST", ResponseFormat = WebMessageFormat.Json)]
-        void UpdateConsumosOrdenes(ConsumosOrdenesModel consulta);
+        void UpdateConsumosOrdenes(ConsumosOrdenesModel consumoOrden);
 
         [OperationContract]
         [AuthorizeRole(new[] { "Administrador" })]

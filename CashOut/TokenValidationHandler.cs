@@ -28,15 +28,15 @@ namespace CashOut
         {
             // Output is null when no header is present, and callers test for that.
             token = null;
-            var authzHeaders = WebOperationContext.Current.IncomingRequest.Headers.Get("Authorization");
-            if (string.IsNullOrEmpty(authzHeaders))
+            var authorizationHeader = WebOperationContext.Current.IncomingRequest.Headers.Get("Authorization");
+            if (string.IsNullOrEmpty(authorizationHeader))
             {
                 return false;
             }
 
             // A header without the "Bearer " prefix is taken whole as the token; 7 is the length
             // of "Bearer ".
-            token = authzHeaders.StartsWith("Bearer ") ? authzHeaders.Substring(7) : authzHeaders;
+            token = authorizationHeader.StartsWith("Bearer ") ? authorizationHeader.Substring(7) : authorizationHeader;
             return true;
         }
 
@@ -47,11 +47,9 @@ namespace CashOut
         {
             string tokenString = null;
 
-            bool retrieved = TryRetrieveToken(out tokenString);
-            if (!retrieved)
+            if (!TryRetrieveToken(out tokenString))
             {
-                HttpStatusCode statusCode = HttpStatusCode.Unauthorized;
-                throw new WebFaultException(statusCode);
+                throw new WebFaultException(HttpStatusCode.Unauthorized);
             }
 
             try
@@ -108,8 +106,7 @@ namespace CashOut
             }
             catch (Exception ex)
             {
-                HttpStatusCode statusCode = HttpStatusCode.InternalServerError;
-                throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("001", ex.Message), statusCode);
+                throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("001", ex.Message), HttpStatusCode.InternalServerError);
             }
         }
     }

@@ -126,8 +126,6 @@ namespace CashOut.Behaviours
                 // These claim values are read but not used below; authorization depends only on
                 // the stored user's Perfil.
                 int IdCliente = int.Parse(claimIdCliente ?? "0");
-                var username = identity.FindFirst("Username")?.Value;
-                var perfil = identity.FindFirst("Perfil")?.Value;
             }
             
             //Se consulta el usuario autenticado
