@@ -58,7 +58,6 @@ namespace CashOut.Data
             }
             catch (Exception ex)
             {
-                respuesta = false;
                 // The rethrown exception keeps the message but loses the original type and stack
                 // trace.
                 throw new Exception(ex.Message);
