@@ -33,8 +33,7 @@ namespace CashOut.Data
             // from here.
             cmd.Parameters.AddWithValue("@Observacion", item.Observacion ?? "");
 
-            SqlDataReader reader;
-            reader = cmd.ExecuteReader();
+            SqlDataReader reader = cmd.ExecuteReader();
             // The procedure is expected to return the new key in column "Id"; with several rows
             // the last one wins, and with none the item keeps its previous Id.
             while (reader.Read())
@@ -83,8 +82,7 @@ namespace CashOut.Data
             connection.Open();
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetAll", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
-            SqlDataReader reader;
-            reader = cmd.ExecuteReader();
+            SqlDataReader reader = cmd.ExecuteReader();
             List<ClientesMovimientosModel> lstClientesMovimientos = new List<ClientesMovimientosModel>();
 
             while (reader.Read())
@@ -117,8 +115,7 @@ namespace CashOut.Data
             SqlCommand cmd = new SqlCommand("dbo.PA_SEL_ClientesMovimientosGetById", connection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@Id", Id);
-            SqlDataReader reader;
-            reader = cmd.ExecuteReader();
+            SqlDataReader reader = cmd.ExecuteReader();
             ClientesMovimientosModel m = null;
 
             // Reading continues past the first row, so the result reflects the final row of the
@@ -153,8 +150,7 @@ namespace CashOut.Data
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@IdCliente", IdCliente);
 
-            SqlDataReader reader;
-            reader = cmd.ExecuteReader();
+            SqlDataReader reader = cmd.ExecuteReader();
             List<ClientesMovimientosModel> lstClientesMovimientos = new List<ClientesMovimientosModel>();
 
             while (reader.Read())
@@ -192,8 +188,7 @@ namespace CashOut.Data
             // the procedure.
             cmd.Parameters.AddWithValue("@StartDate", fechaIni.ToString("yyyy-MM-dd"));
             cmd.Parameters.AddWithValue("@EndDate", fechaFin.ToString("yyyy-MM-dd"));
-            SqlDataReader reader;
-            reader = cmd.ExecuteReader();
+            SqlDataReader reader = cmd.ExecuteReader();
             List<ClientesMovimientosModel> lstClientesMovimientos = new List<ClientesMovimientosModel>();
 
             while (reader.Read())
