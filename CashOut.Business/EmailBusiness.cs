@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.Net;
 using System.Net.Configuration;
 using System.Net.Mail;
 
