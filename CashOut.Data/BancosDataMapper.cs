@@ -33,7 +33,7 @@ namespace CashOut.Data
 
             // A null Nombre is sent as DBNull.Value, so the procedure receives SQL NULL.
             cmd.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
-            cmd.Parameters.AddWithValue("@Codigo", item.Codigo);
+            cmd.Parameters.AddWithValue("@Codigo", item.Codigo == null ? (object)DBNull.Value : item.Codigo);
             // Estado is nullable; when it has no value, DBNull.Value is sent here as well.
             cmd.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (object)item.Estado.Value : DBNull.Value);
             cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro);
@@ -74,7 +74,7 @@ namespace CashOut.Data
 
             cmd.Parameters.AddWithValue("@Id", item.Id);
             cmd.Parameters.AddWithValue("@Nombre", item.Nombre == null ? (object)DBNull.Value : item.Nombre);
-            cmd.Parameters.AddWithValue("@Codigo", item.Codigo);
+            cmd.Parameters.AddWithValue("@Codigo", item.Codigo == null ? (object)DBNull.Value : item.Codigo);
             cmd.Parameters.AddWithValue("@Estado", item.Estado.HasValue ? (object)item.Estado.Value : DBNull.Value);
             cmd.Parameters.AddWithValue("@FechaRegistro", item.FechaRegistro);
 

@@ -26,8 +26,8 @@ namespace CashOut.Data
             cmd.CommandType = CommandType.StoredProcedure;
 
             cmd.Parameters.AddWithValue("@IdOrdenDispersion", item.IdOrdenDispersion);
-            // Unlike the bank mapper, null strings here are turned into DBNull.Value explicitly
-            // before they are sent.
+            // Null strings are turned into DBNull.Value before they are sent, so the procedure
+            // receives SQL NULL.
             cmd.Parameters.AddWithValue("@ToUrl", item.ToUrl == null ? (object)DBNull.Value : item.ToUrl);
             cmd.Parameters.AddWithValue("@Request", item.Request == null ? (object)DBNull.Value : item.Request);
             cmd.Parameters.AddWithValue("@Response", item.Response == null ? (object)DBNull.Value : item.Response);

@@ -100,7 +100,9 @@ namespace CashOut
             {
                 throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("001", "El token es inválido."), HttpStatusCode.Unauthorized);
             }
-            catch (SecurityTokenMalformedException mEx)
+            // A value that can't be read as a JWT, malformed or with parts that don't decode, is an
+            // invalid token too; SecurityTokenMalformedException is one such ArgumentException.
+            catch (ArgumentException mEx)
             {
                 throw new WebFaultException<ExceptionInfo>(new ExceptionInfo("001", "El token es inválido."), HttpStatusCode.Unauthorized);
             }
