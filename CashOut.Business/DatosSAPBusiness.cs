@@ -467,7 +467,6 @@ namespace CashOut.Business
         {
             try
             {
-                List<EstadosModel> estados = new EstadosDataMapper().GetAll();
                 DatosSAPDataMapper dataMapper = new DatosSAPDataMapper();
                 List<DatosSAPModel> datosSAP = dataMapper.GetByTipoEstado(false, false);
                 datosSAP = datosSAP.OrderByDescending(c => c.IdOrdenDispersion).ToList();
@@ -485,7 +484,6 @@ namespace CashOut.Business
         {
             try
             {
-                List<EstadosModel> estados = new EstadosDataMapper().GetAll();
                 DatosSAPDataMapper dataMapper = new DatosSAPDataMapper();
                 List<DatosSAPModel> datosSAP = dataMapper.GetByTipoEstado(true, true);
                 datosSAP = datosSAP.OrderByDescending(c => c.IdOrdenDispersion).ToList();
@@ -503,7 +501,6 @@ namespace CashOut.Business
         {
             try
             {
-                List<EstadosModel> estados = new EstadosDataMapper().GetAll();
                 DatosSAPDataMapper dataMapper = new DatosSAPDataMapper();
                 List<DatosSAPModel> datosSAP = dataMapper.GetByTipoEstado(true, false);
                 datosSAP = datosSAP.OrderByDescending(c => c.IdOrdenDispersion).ToList();
@@ -520,7 +517,6 @@ namespace CashOut.Business
         {
             try
             {
-                List<EstadosModel> estados = new EstadosDataMapper().GetAll();
                 DatosSAPDataMapper dataMapper = new DatosSAPDataMapper();
                 List<DatosSAPModel> datosSAP = dataMapper.GetAll();
                 datosSAP = datosSAP.OrderByDescending(c => c.IdOrdenDispersion).ToList();
