@@ -66,13 +66,7 @@ namespace CashOut.Business
                         string strregistro = bancosModel == null ? "Banco invalido" : "Aceptado";
                         // Only account types 20, 21 and 22 are accepted. Any other type overrides
                         // the bank result.
-                        if (pago.TipoCuentaReceptor == "21" || pago.TipoCuentaReceptor == "20" || pago.TipoCuentaReceptor == "22")
-                            {
-                            strregistro = strregistro;
-                            } else
-                            {
-                            strregistro = "Tipo cuenta invalido";
-                            }
+                        strregistro = pago.TipoCuentaReceptor == "21" || pago.TipoCuentaReceptor == "20" || pago.TipoCuentaReceptor == "22" ? strregistro : "Tipo cuenta invalido";
 
                      
                             // A null account number overrides both earlier results. So the final
