@@ -7,9 +7,9 @@ using CashOut.Model;
 namespace CashOut.Data
 {
     /// <summary>
-    /// Data mapper for bank records. Every method opens its own connection from Conexion(2), runs
-    /// one stored procedure and closes the connection before it returns, so no connection is shared
-    /// between calls.
+    /// Data mapper for bank records. Every method opens its own connection from
+    /// Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO), runs one stored procedure and closes the
+    /// connection before it returns, so no connection is shared between calls.
     /// </summary>
     public class BancosDataMapper
     {

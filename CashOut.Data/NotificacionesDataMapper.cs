@@ -7,8 +7,9 @@ using CashOut.Model;
 namespace CashOut.Data
 {
     /// <summary>
-    /// Data mapper for client notifications. Each method opens its own connection from Conexion(2)
-    /// and closes it, on failure too (using declaration).
+    /// Data mapper for client notifications. Each method opens its own connection from
+    /// Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO) and closes it, on failure too (using
+    /// declaration).
     /// </summary>
     public class NotificacionesDataMapper
     {
@@ -220,7 +221,7 @@ namespace CashOut.Data
         /// Returns 0 when the procedure returns no row. If it returns several rows, the last
         /// UnreadCount wins. The column must be int, or the cast throws.
         /// </summary>
-        public int GetUnreadCount(int UserId)
+        public int GetUnreadCount(int ClientId)
         {
             //Obtenemos Cadena de conexion a la base de datos
             Conexion conexion = new Conexion(TipoConexiones.DB_CASH_OUT_RENVELIO); //Indicamos el parametro 2 para buscar la cadena de conexion en el archivo configuracion web/app.config
@@ -234,7 +235,7 @@ namespace CashOut.Data
 
             // The parameter here is @UserId, while the other notification procedures are keyed by
             // @ClientId.
-            cmd.Parameters.AddWithValue("@UserId", UserId);
+            cmd.Parameters.AddWithValue("@UserId", ClientId);
 
             SqlDataReader reader = cmd.ExecuteReader();
 
